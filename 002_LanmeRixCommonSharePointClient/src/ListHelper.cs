@@ -1,0 +1,36 @@
+using System.Windows.Forms;
+using LanmeRix.Common.Helpers;
+using Microsoft.SharePoint.Client;
+
+namespace LanmeRix.Common.SharePoint.Client
+{
+    public static class ListHelper
+    {
+        /// <summary>
+        /// Shows the list title as a link to its default view. A null list or an empty host shows
+        /// "Error" instead.
+        /// </summary>
+        public static void SetDocumentLibraryLinkLabel(LinkLabel lbDocLib, string SPHost, List listx)
+        {
+            if (lbDocLib != null)
+            {
+                if (listx != null && !string.IsNullOrEmpty(SPHost))
+                {
+                    lbDocLib.Text = listx.Title;
+
+                    string link = SPHost + listx.DefaultViewUrl;
+                    lbDocLib.Links.Clear();
+                    lbDocLib.Links.Add(0, listx.Title.Length, link);
+                    // Removing the handler before adding it stops a second subscription when the
+                    // label is set up again.
+                    lbDocLib.LinkClicked -= ControlHelper.lbDocLib_LinkClicked;
+                    lbDocLib.LinkClicked += ControlHelper.lbDocLib_LinkClicked;
+                }
+                else
+                {
+                    lbDocLib.Text = "Error";
+                }
+            }
+        }
+    }
+}
