@@ -221,7 +221,7 @@ namespace LanmeRix.Common.SharePoint.Client
         /// <param name="cc">The context.</param>
         /// <param name="orginaldatetime">The orginaldatetime.</param>
         /// <returns></returns>
-        public static DateTime ApplyRegionalSettings(ClientContext cc, DateTime orginaldatetime)
+        public static DateTime ApplyRegionalSettings(this ClientContext cc, DateTime orginaldatetime)
         {
             DateTime rsdt = orginaldatetime;
             if (cc != null)
@@ -357,7 +357,7 @@ namespace LanmeRix.Common.SharePoint.Client
         /// <param name="cx">The Client context.</param>
         /// <param name="httppath">The full url path.</param>
         /// <returns></returns>
-        public static ListItem GetListItemFromUrl(ClientContext cx, string httppath)
+        public static ListItem GetListItemFromUrl(this ClientContext cx, string httppath)
         {
             ListItem li = null;
             if (cx != null && !string.IsNullOrEmpty(httppath))

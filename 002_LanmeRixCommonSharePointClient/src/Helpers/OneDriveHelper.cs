@@ -179,9 +179,10 @@ namespace LanmeRix.Common.SharePoint.Client.Helpers
                         // The mount root is first swapped for the namespace and then removed,
                         // which leaves the path relative to the mount.
                         string suffix = path.Replace(mountpointroot, urlnamespace).Replace(urlnamespace, "");
-                        if (suffix.StartsWith(@"\") && suffix.Length >= 1)
+                        string separator = Path.DirectorySeparatorChar.ToString();
+                        if (suffix.StartsWith(separator) && suffix.Length >= 1)
                         {
-                            suffix = suffix.Substring(1).Replace(@"\", "/");
+                            suffix = suffix.Substring(1).Replace(separator, "/");
                         }
 
                         if (!urlnamespace.EndsWith("/")) { urlnamespace = urlnamespace + "/"; }
