@@ -1,0 +1,44 @@
+using System;
+using System.Drawing;
+using System.Windows.Forms;
+
+namespace LanmeRix.Common.Controls.Forms
+{
+    /// <summary>
+    /// Lays out the file option dialogs: a message over a row of buttons. A click hands the
+    /// button's index to the dialog and closes it.
+    /// </summary>
+    internal static class OptionsDialog
+    {
+        public static void Build(Form form, string title, string message, string[] buttons, Action<int> answer)
+        {
+            form.Text = title;
+            form.FormBorderStyle = FormBorderStyle.FixedDialog;
+            form.StartPosition = FormStartPosition.CenterScreen;
+            form.MaximizeBox = false;
+            form.MinimizeBox = false;
+            // The dialogs are also opened from a progress window's worker thread, where no
+            // window owns them; topmost keeps them in front of that progress window.
+            form.TopMost = true;
+            form.AutoSize = true;
+            form.AutoSizeMode = AutoSizeMode.GrowAndShrink;
+
+            var layout = new FlowLayoutPanel { FlowDirection = FlowDirection.TopDown, AutoSize = true, Padding = new Padding(8) };
+            layout.Controls.Add(new Label { Text = message, AutoSize = true, MaximumSize = new Size(420, 0), Margin = new Padding(3, 3, 3, 12) });
+            var row = new FlowLayoutPanel { AutoSize = true };
+            for (int i = 0; i < buttons.Length; i++)
+            {
+                int index = i;
+                var button = new Button { Text = buttons[i], AutoSize = true };
+                button.Click += (s, e) =>
+                {
+                    answer(index);
+                    form.DialogResult = DialogResult.OK;
+                };
+                row.Controls.Add(button);
+            }
+            layout.Controls.Add(row);
+            form.Controls.Add(layout);
+        }
+    }
+}
