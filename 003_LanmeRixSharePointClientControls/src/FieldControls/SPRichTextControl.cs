@@ -3,6 +3,7 @@ using Microsoft.SharePoint.Client;
 using LanmeRix.SharePoint.Client.Controls.Properties;
 using System;
 using System.ComponentModel;
+using System.Linq;
 using System.Windows.Forms;
 
 namespace LanmeRix.SharePoint.Client.Controls.FieldControls
@@ -42,8 +43,9 @@ namespace LanmeRix.SharePoint.Client.Controls.FieldControls
             SPField = f;
             if (SPField != null)
             {
-                // Sizes the initial Lines array to the field's NumberOfLines.
-                Lines = new string[SPField.NumberOfLines];
+                // Sizes the initial Lines array to the field's NumberOfLines, with empty lines
+                // (Mono's Lines setter throws on null ones).
+                Lines = Enumerable.Repeat(string.Empty, SPField.NumberOfLines).ToArray();
             }
             CausesValidation = true;
             Multiline = true;

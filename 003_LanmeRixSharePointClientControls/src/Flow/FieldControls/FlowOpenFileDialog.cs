@@ -106,14 +106,13 @@ namespace LanmeRix.SharePoint.Client.Controls.Flow.FieldControls
                 var selectedFile = openFileDialog1.FileName;
                 label1.Text=selectedFile;
 
-                // The file is read as text through StreamReader, so contentBytes holds the decoded
-                // characters rather than an encoding of the raw bytes.
-                using (var openedFileDialog = new StreamReader(openFileDialog1.OpenFile()))
+                // contentBytes holds the file's raw bytes, base64-encoded.
+                using (var openedFileDialog = new BinaryReader(openFileDialog1.OpenFile()))
                 {
                     // The filename is stored only after the stream opens, so a file that cannot be
                     // opened leaves the previous selection in place.
                     m_Filename = selectedFile;
-                    m_FileContents = openedFileDialog.ReadToEnd();
+                    m_FileContents = Convert.ToBase64String(openedFileDialog.ReadBytes((int)openedFileDialog.BaseStream.Length));
                 }
             }
         }
