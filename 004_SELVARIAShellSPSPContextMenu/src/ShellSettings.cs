@@ -29,6 +29,7 @@ namespace SELVARIA.Shell.SP.SPContextMenu
 		public static readonly string Regkey_IsTelemetryEnabled = "IsTelemetryEnabled";
 		public static readonly string Regkey_AckPath = "AckPath";
 		public static readonly string Regkey_IgnoreUpdates = "IgnoreUpdates";
+		public static readonly string Regkey_LicensingUrl = "LicensingUrl";
 
 
 		public static int DefaultLargeNumberofItemsSelected = 50;
@@ -103,6 +104,16 @@ namespace SELVARIA.Shell.SP.SPContextMenu
 
 			return retVal;
 		}
+		/// <summary>
+		/// The licence service's address: the "LicensingUrl" value under RegParentKey, else
+		/// AGLicensing_LicensingUrl.
+		/// </summary>
+		public static string GetLicensingUrl()
+		{
+			string url = RegHelper.ReadRegistry_CurrentUser(RegParentKey, Regkey_LicensingUrl);
+			return string.IsNullOrEmpty(url) ? AGLicensing_LicensingUrl : url;
+		}
+
 		/// <summary>
 		/// Unlike the other settings, this reads from the local machine hive, not the current
 		/// user's, and has no exception handling.

@@ -43,7 +43,7 @@ namespace SELVARIA.Shell.SP.SPContextMenu.Helpers
 
                 #region get the ValidateLicenseResponse from the server
                 SharpShellHelper.Debug("License Validation Check -  AGLicensing Client Creation");
-                AGLicensingClient client = new AGLicensingClient(ShellSettings.AGLicensing_LicensingUrl);
+                AGLicensingClient client = new AGLicensingClient(ShellSettings.GetLicensingUrl());
                 SharpShellHelper.Debug("License Validation Check -  AGLicensing Client Creation Complete");
 
                 SharpShellHelper.Debug("License Validation Check -  Authenicating against AGLicensing Client");
@@ -102,7 +102,8 @@ namespace SELVARIA.Shell.SP.SPContextMenu.Helpers
             SharpShellHelper.Debug("Activate License - Attemping to Activate License");
             try
             {
-                string licenseKey, apiKey, apiSecret;
+                string licenseKey;
+                Guid apiKey, apiSecret;
 
                 // With no key supplied, the empty GUID is sent. A supplied key that is not a GUID
                 // makes the Guid constructor below throw, which the catch logs and rethrows.
@@ -121,7 +122,7 @@ namespace SELVARIA.Shell.SP.SPContextMenu.Helpers
 
                 SharpShellHelper.Debug($"Activate License - Talking to AGRL - Client");
                 //we are going to talkto the LanmeRix Registration and Licensing (AGRL) server
-                AGLicensingClient client = new AGLicensingClient(ShellSettings.AGLicensing_LicensingUrl);
+                AGLicensingClient client = new AGLicensingClient(ShellSettings.GetLicensingUrl());
 
                 SharpShellHelper.Debug($"Activate License - Talking to AGRL - Auth");
                 //set the Client Auth values
@@ -190,8 +191,7 @@ namespace SELVARIA.Shell.SP.SPContextMenu.Helpers
                 {
                     // An expired or inactive licence stops here. It stays cached, but the
                     // activation ID and dates are not written to the registry.
-                    DateTime startDate = valLicResponse.ActivationDate.ToLocalTime();
-                    DateTime EndDate = startDate.AddDays(daysRemaining);
+                    DateTime EndDate = valLicResponse.ExpireyDate.ToLocalTime();
                     System.Windows.Forms.MessageBox.Show(string.Format(ResourceStrings.MSG_EXPIRE_ON_MSG, EndDate.ToString("d")),
                         ResourceStrings.STRING_PRODUCTNAME,
                         System.Windows.Forms.MessageBoxButtons.OK,
@@ -252,17 +252,17 @@ namespace SELVARIA.Shell.SP.SPContextMenu.Helpers
 
         internal static bool IsTrialLicense(ValidateLicenseResponse vr)
         {
-            return (vr.LicenseType == AGLicenseTypes.TrialLicense);
+            return (vr.LicenseType == AGLicenseTypes.Trial);
         }
 
         internal static bool IsFullLicense(ValidateLicenseResponse vr)
         {
-            return (vr.LicenseType == AGLicenseTypes.FullLicense);
+            return (vr.LicenseType == AGLicenseTypes.Full);
         }
 
         /// <summary>
-        /// Only err004 and err002 on an invalid response count, so an inactive licence is treated
-        /// the same as an expired one.
+        /// Only LicenseExpired and LicenseNotActive on an invalid response count, so an inactive
+        /// licence is treated the same as an expired one.
         /// </summary>
         static bool HasLicenseExpired(ValidateLicenseResponse vr)
         {
@@ -270,7 +270,7 @@ namespace SELVARIA.Shell.SP.SPContextMenu.Helpers
 
             if (!vr.IsValid && vr.Errors != null)
             {
-                hasExpired = vr.Errors.Any(x => x.Code == AGLicensingErrorCodes.err004_LicenseHasExpired || x.Code == AGLicensingErrorCodes.err002_LicenseIsInactive);
+                hasExpired = vr.Errors.Any(x => x.Code == AGLicensingErrorCodes.LicenseExpired || x.Code == AGLicensingErrorCodes.LicenseNotActive);
             }
 
 
@@ -344,31 +344,31 @@ namespace SELVARIA.Shell.SP.SPContextMenu.Helpers
             // Any code without a case here gets the generic message.
             switch (Code)
             {
-                case AGLicensingErrorCodes.err002_LicenseIsInactive:
+                case AGLicensingErrorCodes.LicenseNotActive:
                     returnStr = "This license does not appear to be currently active, please contact LanmeRix";
                     break;
-                case AGLicensingErrorCodes.err001_LicenseKeyCouldNotBeFound:
+                case AGLicensingErrorCodes.LicenseNotFound:
                     returnStr = "The supplied license was not found, please contact LanmeRix";
                     break;
-                case AGLicensingErrorCodes.err009_DeviceIDIsInvalid:
+                case AGLicensingErrorCodes.InvalidDeviceId:
                     returnStr = "The supplied Device ID is invalid or does not match license record, please contact LanmeRix.";
                     break;
-                case AGLicensingErrorCodes.err004_LicenseHasExpired:
+                case AGLicensingErrorCodes.LicenseExpired:
                     returnStr = "Your License has expired, to purcahse a full license, please contact LanmeRix.";
                     break;
-                case AGLicensingErrorCodes.err040_ActivationLimitExceeded:
+                case AGLicensingErrorCodes.ActivationLimitExceeded:
                     returnStr = "Your Activation Limit has been exceeded, if you believe this to be an error or you wish to reset your activation limit, please contact LanmeRix.";
                     break;
-                case AGLicensingErrorCodes.err030_AGLicensingServerAuthenticationFailed:
+                case AGLicensingErrorCodes.InvalidAuthentication:
                     returnStr = "We were unable to perform the nessacary application authentication, please contact LanmeRix";
                     break;
-                case AGLicensingErrorCodes.err031_ActivationIDIsNotValid:
+                case AGLicensingErrorCodes.InvalidActivationID:
                     returnStr = "Your Activation ID appears to be invalid, please contact LanmeRix";
                     break;
-                case AGLicensingErrorCodes.err032_AuthenticationTokenIsNotValid:
+                case AGLicensingErrorCodes.InvalidToken:
                     returnStr = "The authentication token appears to be invalid, please contact LanmeRix";
                     break;
-                case AGLicensingErrorCodes.err100_ActivationRequestFailedValidation:
+                case AGLicensingErrorCodes.InvalidRegistrationDetails:
                     returnStr = "One or more of your registration details was invalid, please re-enter youre details are try again.";
                     break;
                 default:

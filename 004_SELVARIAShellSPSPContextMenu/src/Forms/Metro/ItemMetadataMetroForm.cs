@@ -1,10 +1,8 @@
 using SELVARIA.Shell.SP.SPContextMenu.Helpers;
 
 using LanmeRix.Common.Controls.Forms;
-using LanmeRix.Common.Exceptions;
 using LanmeRix.Common.Helpers;
 using LanmeRix.Common.SharePoint.Client;
-using LanmeRix.Common.SharePoint.Client.Exceptions;
 using LanmeRix.Common.SharePoint.Client.Extentions;
 using LanmeRix.Common.SharePoint.Client.Helpers;
 using LanmeRix.SharePoint.Client.Controls;
@@ -101,7 +99,7 @@ namespace SELVARIA.Shell.SP.SPContextMenu.Forms.Metro
             InitializeComponent();
             FormClosing += ItemMetadataForm_FormClosing;
 
-            Icon = O365Helper.IsSPorSPO() ? SELVARIA.Shell.SP.SPContextMenu.Properties.Resources.meta_logo_blue : SELVARIA.Shell.SP.SPContextMenu.Properties.Resources.Meta2010;
+            Icon = O365Helper.IsSPorSPO();
             m_ctx = ctx;
             m_SelectedFiles = SelectedFiles;
             m_IsOverSize = IsOverSize;

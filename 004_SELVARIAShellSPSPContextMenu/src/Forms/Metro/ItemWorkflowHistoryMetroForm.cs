@@ -1,13 +1,15 @@
+using System.Collections.Generic;
 using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Forms;
+using LanmeRix.Common.SharePoint.Client;
 using MetroFramework.Controls;
 using SELVARIA.Shell.SP.SPContextMenu.Helpers;
 
 namespace SELVARIA.Shell.SP.SPContextMenu.Forms.Metro
 {
 	/// <summary>
-	/// Designer-only form listing an item's workflow events.
+	/// Lists an item's workflow events, one row each.
 	/// </summary>
 	public class ItemWorkflowHistoryMetroForm : BaseMetroForm
 	{
@@ -32,6 +34,15 @@ namespace SELVARIA.Shell.SP.SPContextMenu.Forms.Metro
 
 		private ColumnHeader cbOutcome;
 
+		public ItemWorkflowHistoryMetroForm(List<WFHistoryItem> history)
+		{
+			InitializeComponent();
+			Icon = O365Helper.IsSPorSPO();
+			foreach (WFHistoryItem h in history)
+			{
+				lvlView.Items.Add(new ListViewItem(new[] { h.Occured, h.UserID, h.WFName, h.EventType, h.Outcome, h.Description }));
+			}
+		}
 
 	    protected override void Dispose(bool disposing)
 		{

@@ -8,6 +8,7 @@ using System.Windows.Forms;
 
 using SELVARIA.Shell.SP.SPContextMenu.Helpers;
 
+using LanmeRix.Common.SharePoint.Client;
 using Microsoft.SharePoint.Client;
 
 namespace SELVARIA.Shell.SP.SPContextMenu.Forms.WinForms
@@ -41,6 +42,45 @@ namespace SELVARIA.Shell.SP.SPContextMenu.Forms.WinForms
 
 
             SELVARIA.Shell.SP.SPContextMenu.Helpers.SharpShellHelper.Debug("AppPeopleForm loaded");
+        }
+
+        /// <summary>
+        /// Lists the site's users and groups, and one check box per role definition that is not
+        /// hidden, holding the definition in its Tag. The context stays the caller's, so it is not
+        /// kept in m_ctx.
+        /// </summary>
+        private void AddPeopleForm_Init(ClientContext ctx)
+        {
+            PrincipalList = ClientContextUtils.GetAllPrincipals(ctx);
+            lbUsersandGroups.DisplayMember = nameof(Principal.Title);
+            lbUsersandGroups.Items.AddRange(PrincipalList.ToArray());
+            ctx.Load(ctx.Web.RoleDefinitions);
+            ctx.ExecuteQuery();
+            foreach (RoleDefinition rd in ctx.Web.RoleDefinitions.Where(r => !r.Hidden))
+            {
+                flpRoles.Controls.Add(new CheckBox { Text = rd.Name, Tag = rd, AutoSize = true, CausesValidation = false });
+            }
+        }
+
+        /// <summary>
+        /// Grants every checked role to every selected user or group, then closes with OK. The
+        /// checks of btnOK_Validating run first, as leaving OK is not what closes the form.
+        /// </summary>
+        private void btnOK_Click(object sender, EventArgs e)
+        {
+            CancelEventArgs check = new CancelEventArgs();
+            btnOK_Validating(btnOK, check);
+            if (check.Cancel)
+                return;
+            foreach (Principal p in lbUsersandGroups.SelectedItems)
+            {
+                foreach (CheckBox cb in flpRoles.Controls.OfType<CheckBox>().Where(c => c.Checked))
+                {
+                    RoleDefinition rd = (RoleDefinition)cb.Tag;
+                    PermissionsToAdd.Add(new PermissionSet(p.Id, p.Title, rd.Id, rd.Name));
+                }
+            }
+            DialogResult = DialogResult.OK;
         }
 
         /// <summary>

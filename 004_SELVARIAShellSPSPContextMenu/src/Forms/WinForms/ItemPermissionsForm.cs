@@ -5,9 +5,7 @@ using LanmeRix.Common.Helpers;
 using LanmeRix.Common.SharePoint.Client;
 using LanmeRix.Common.SharePoint.Client.Extentions;
 using LanmeRix.Common.SharePoint.Client.Helpers;
-using SELVARIA.Shell.SP.SPContextMenu.Forms.Wpf;
 using SELVARIA.Shell.SP.SPContextMenu.Helpers;
-using LanmeRix.Common.SharePoint.Client.Controls;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -575,6 +573,37 @@ namespace SELVARIA.Shell.SP.SPContextMenu.Forms.WinForms
             }
         }
 
+        /// <summary>
+        /// As ItemMetadataForm.GetListItemFromUrl, and with the item's role assignments (members
+        /// and role bindings), which the permission lists read.
+        /// </summary>
+        public ListItem GetListItemFromUrl(ClientContext cc, string AbsoluteUrl)
+        {
+            ListItem li = ClientContextUtils.GetListItemFromUrl_old(cc, AbsoluteUrl);
+            if (li.FileSystemObjectType == FileSystemObjectType.File)
+            {
+                cc.Load(li.File);
+                cc.Load(li.File.ListItemAllFields);
+            }
+            else //Load as Folder
+            {
+                cc.Load(li.Folder);
+                cc.Load(li.Folder.ListItemAllFields);
+            }
+            cc.Load(li.ParentList.Fields);
+            cc.Load(li.ParentList, l => l.DefaultViewUrl);
+            cc.Load(li, x => x.HasUniqueRoleAssignments);
+            cc.Load(li.RoleAssignments);
+            cc.ExecuteQuery();
+            foreach (RoleAssignment ra in li.RoleAssignments)
+            {
+                cc.Load(ra.Member);
+                cc.Load(ra.RoleDefinitionBindings);
+            }
+            cc.ExecuteQuery();
+            return li;
+        }
+
         public void LoadFirstItemInUI()
         {
             // Without required check-out this stays true, so the add button and list depend only
@@ -948,6 +977,49 @@ namespace SELVARIA.Shell.SP.SPContextMenu.Forms.WinForms
                             $" PID={PID}, RoleID={RID}", E);
                         throw;
                     }
+                }
+            }
+        }
+
+        /// <summary>
+        /// Takes the queued grants off an item with its own role assignments: the role is unbound
+        /// from the principal, whose assignment is deleted when that was its last role. Grants the
+        /// item does not hold are passed over. UpdateFiles clears the queue once all items are done.
+        /// </summary>
+        private void Single_HandleRemovePermssion(ListItem li)
+        {
+            int PID = 0;
+            int RID = 0;
+
+            if (m_PermissionRemoveQueue.Count > 0 && li.HasUniqueRoleAssignments)
+            {
+                try
+                {
+                    foreach (PermissionSet ps in m_PermissionRemoveQueue)
+                    {
+                        PID = ps.PrincipalID;
+                        RID = ps.RoleID;
+                        RoleAssignment ra = li.RoleAssignments.FirstOrDefault(a => a.PrincipalId == PID);
+                        RoleDefinition rd = ra?.RoleDefinitionBindings.FirstOrDefault(d => d.Id == RID);
+                        if (rd == null)
+                            continue;
+                        if (ra.RoleDefinitionBindings.Count() == 1)
+                        {
+                            ra.DeleteObject();
+                        }
+                        else
+                        {
+                            ra.RoleDefinitionBindings.Remove(rd);
+                            ra.Update();
+                        }
+                    }
+                    m_ctx.ExecuteQuery();
+                }
+                catch (Exception E)
+                {
+                    SharpShellHelper.Error($"Error while removing permission from item," +
+                        $" PID={PID}, RoleID={RID}", E);
+                    throw;
                 }
             }
         }

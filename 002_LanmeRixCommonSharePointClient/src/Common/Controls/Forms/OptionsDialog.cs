@@ -23,7 +23,7 @@ namespace LanmeRix.Common.Controls.Forms
             form.AutoSize = true;
             form.AutoSizeMode = AutoSizeMode.GrowAndShrink;
 
-            var layout = new FlowLayoutPanel { FlowDirection = FlowDirection.TopDown, AutoSize = true, Padding = new Padding(8) };
+            var layout = new FlowLayoutPanel { FlowDirection = FlowDirection.TopDown, WrapContents = false, AutoSize = true, Padding = new Padding(8) };
             layout.Controls.Add(new Label { Text = message, AutoSize = true, MaximumSize = new Size(420, 0), Margin = new Padding(3, 3, 3, 12) });
             var row = new FlowLayoutPanel { AutoSize = true };
             for (int i = 0; i < buttons.Length; i++)
