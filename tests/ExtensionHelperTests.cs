@@ -104,7 +104,7 @@ namespace Tests
             string appcast = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".xml");
             File.WriteAllText(appcast, "<rss xmlns:sparkle=\"http://www.andymatuschak.org/xml-namespaces/sparkle\"><channel><item>" +
                 "<enclosure sparkle:version=\"99.0\" url=\"file:///nonexistent/SPContextMenuSetup.msi\" /></item></channel></rss>");
-            ShellSettings.AppCastURL = new Uri(appcast).AbsoluteUri;
+            SetSetting(ShellSettings.Regkey_AppCastURL, new Uri(appcast).AbsoluteUri);
 
             SetSetting(ShellSettings.Regkey_IgnoreUpdates, "1");
             Assert.Empty(Ui.Run(() =>

@@ -12,12 +12,19 @@ namespace Tests
     /// it runs, hands each window that opens (on any thread; under Mono a MessageBox is a Form too)
     /// to the next step, on that window's own thread. It returns what each window showed (see
     /// Describe), in the order they opened. A window with no step left, a failing step, or a step
-    /// still waiting for its window after Timeout closes the windows and makes Run throw.
+    /// still waiting for its window after Timeout closes the windows and makes Run throw. After the
+    /// action, the calling thread's messages are pumped until the steps are done.
     /// Example: var shown = Ui.Run(() => form.ShowDialog(), Ui.Click("OK"));
     /// </summary>
     public static class Ui
     {
         public static TimeSpan Timeout = TimeSpan.FromSeconds(30);
+
+        /// <summary>
+        /// Windows of these types close by themselves (progress windows): Run neither counts nor
+        /// answers them.
+        /// </summary>
+        public static readonly HashSet<Type> SelfClosing = new HashSet<Type>();
 
         private static readonly FieldInfo messageBoxText = typeof(MessageBox).GetNestedType("MessageBoxForm", BindingFlags.NonPublic)?
             .GetField("msgbox_text", BindingFlags.Instance | BindingFlags.NonPublic);
@@ -29,7 +36,7 @@ namespace Tests
             var shown = new List<string>();
             int handled = 0;
             Exception failure = null;
-            bool done = false;
+            bool done = false, closed = false;
             DateTime deadline = DateTime.Now + Timeout;
 
             Thread watcher = new Thread(() =>
@@ -39,13 +46,14 @@ namespace Tests
                     bool late = DateTime.Now > deadline;
                     if (Volatile.Read(ref done) && (late || (opened.Count >= steps.Length && Volatile.Read(ref handled) == opened.Count)))
                         break;
-                    if (late && failure == null)
+                    if (late && !closed)
                     {
-                        failure = new TimeoutException($"{opened.Count} of {steps.Length} windows opened in {Timeout}: {string.Join(" / ", shown)}");
+                        closed = true;
+                        failure = failure ?? new TimeoutException($"{opened.Count} of {steps.Length} windows opened in {Timeout}: {string.Join(" / ", shown)}");
                         foreach (Form form in OpenForms().Where(opened.Contains))
                             form.BeginInvoke(new Action(form.Close));
                     }
-                    foreach (Form form in OpenForms().Where(f => f.Visible && f.IsHandleCreated && seen.Add(f)))
+                    foreach (Form form in OpenForms().Where(f => f.Visible && f.IsHandleCreated && !SelfClosing.Contains(f.GetType()) && seen.Add(f)))
                     {
                         int n = opened.Count;
                         opened.Add(form);
@@ -80,7 +88,9 @@ namespace Tests
             finally
             {
                 Volatile.Write(ref done, true);
-                watcher.Join();
+                // Windows may still come from work posted to this thread: its messages are pumped.
+                while (!watcher.Join(20))
+                    Application.DoEvents();
             }
             if (failure != null)
                 throw new Exception("Ui.Run: " + failure.Message, failure);
@@ -88,14 +98,22 @@ namespace Tests
         }
 
         /// <summary>
-        /// A step that clicks the enabled button whose text (without its '&amp;') is the given one.
+        /// A step that clicks the enabled button (waiting up to 5 s for it) whose text (without its '&amp;') is the given one.
         /// </summary>
         public static Action<Form> Click(string text)
         {
             return form =>
             {
-                Button button = All(form).OfType<Button>().FirstOrDefault(b => b.Visible && b.Text.Replace("&", "") == text);
-                if (button == null || !button.Enabled)
+                // A window may show before its buttons are laid out: let it run a moment first.
+                DateTime until = DateTime.Now.AddSeconds(5);
+                Button button;
+                while ((button = All(form).OfType<Button>().FirstOrDefault(b => b.Visible && b.Enabled && b.Text.Replace("&", "") == text)) == null
+                    && DateTime.Now < until)
+                {
+                    Application.DoEvents();
+                    Thread.Sleep(20);
+                }
+                if (button == null)
                     throw new InvalidOperationException($"No enabled button \"{text}\" in: {Describe(form)}");
                 button.PerformClick();
             };

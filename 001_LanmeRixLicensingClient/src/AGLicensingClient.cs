@@ -2,6 +2,7 @@ using LanmeRix.Licensing.Client.AGLicensingService;
 
 using System;
 using System.ServiceModel;
+using System.Threading;
 
 namespace LanmeRix.Licensing.Client
 {
@@ -67,7 +68,7 @@ namespace LanmeRix.Licensing.Client
             AuthenticationResponse retVal = new AuthenticationResponse();
             // On failure the response keeps an empty Guid token and the stored credentials stay as
             // they were.
-            if (ag.Authenticate(request.AppId, request.Secret)) {
+            if (Call(() => ag.Authenticate(request.AppId, request.Secret))) {
                 this.m_AppID = request.AppId;
                 this.m_Secret = request.Secret;
                 // The token is generated locally, not issued by the service.
@@ -87,8 +88,8 @@ namespace LanmeRix.Licensing.Client
 
             // Sends whatever credentials are stored; before a successful Authenticate these are
             // all empty Guids.
-            return new ActivateLicenseResponse(ag.ActivateLicense(m_AppID, m_Secret, m_Token,
-                request.LicenseKey, request.DeviceID, request.Firstname, request.Lastname, request.Company, request.Email, request.Phone));
+            return new ActivateLicenseResponse(Call(() => ag.ActivateLicense(m_AppID, m_Secret, m_Token,
+                request.LicenseKey, request.DeviceID, request.Firstname, request.Lastname, request.Company, request.Email, request.Phone)));
         }
 
         public ValidateLicenseResponse ValidateLicense(ValidateLicenseRequest request)
@@ -98,7 +99,7 @@ namespace LanmeRix.Licensing.Client
                 throw new ArgumentException("Invalid ValidateLicenseRequest", nameof(request));
             }
 
-            return new ValidateLicenseResponse(ag.ValidateLicense(m_AppID, m_Secret, m_Token, request.ActivationId));
+            return new ValidateLicenseResponse(Call(() => ag.ValidateLicense(m_AppID, m_Secret, m_Token, request.ActivationId)));
 
         }
 
@@ -110,9 +111,28 @@ namespace LanmeRix.Licensing.Client
         {
             return new GenerateLicenseResponse
             {
-                LicenseKey = ag.Generate(request.AppID, request.AuthorizationToken, 
-                    (int)request.LicenseType, (int)request.ActivationBy, request.DeviceID)
+                LicenseKey = Call(() => ag.Generate(request.AppID, request.AuthorizationToken, 
+                    (int)request.LicenseType, (int)request.ActivationBy, request.DeviceID))
             };
+        }
+
+        /// <summary>
+        /// Makes a service call without the caller's synchronization context: under Mono, a
+        /// synchronous call made on a WinForms thread otherwise waits forever for a reply that is
+        /// posted back to that same, blocked thread.
+        /// </summary>
+        private static T Call<T>(Func<T> call)
+        {
+            SynchronizationContext context = SynchronizationContext.Current;
+            SynchronizationContext.SetSynchronizationContext(null);
+            try
+            {
+                return call();
+            }
+            finally
+            {
+                SynchronizationContext.SetSynchronizationContext(context);
+            }
         }
     }
 }

@@ -30,6 +30,8 @@ namespace SELVARIA.Shell.SP.SPContextMenu
 		public static readonly string Regkey_AckPath = "AckPath";
 		public static readonly string Regkey_IgnoreUpdates = "IgnoreUpdates";
 		public static readonly string Regkey_LicensingUrl = "LicensingUrl";
+		public static readonly string Regkey_AppCastURL = "AppCastURL";
+		public static readonly string Regkey_UseMetro = "UseMetro";
 
 
 		public static int DefaultLargeNumberofItemsSelected = 50;
@@ -112,6 +114,15 @@ namespace SELVARIA.Shell.SP.SPContextMenu
 		{
 			string url = RegHelper.ReadRegistry_CurrentUser(RegParentKey, Regkey_LicensingUrl);
 			return string.IsNullOrEmpty(url) ? AGLicensing_LicensingUrl : url;
+		}
+
+		/// <summary>
+		/// The update appcast's address: the "AppCastURL" value under RegParentKey, else AppCastURL.
+		/// </summary>
+		public static string GetAppCastUrl()
+		{
+			string url = RegHelper.ReadRegistry_CurrentUser(RegParentKey, Regkey_AppCastURL);
+			return string.IsNullOrEmpty(url) ? AppCastURL : url;
 		}
 
 		/// <summary>

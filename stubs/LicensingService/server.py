@@ -2,6 +2,7 @@
 # REFUSES. Authenticate answers false, ActivateLicense and ValidateLicense answer with error codes
 # of AGLicensingErrorCodes (001 Common.cs), Generate and the other key operations the empty Guid.
 # Usage: server.py CERT KEY PORTFILE -- serves on a free port of localhost and writes it to PORTFILE.
+# Each request's SOAP body is appended, one a line, to requests.log in the working folder.
 import os
 import ssl
 import sys
@@ -51,7 +52,9 @@ class Handler(BaseHTTPRequestHandler):
     protocol_version = "HTTP/1.1"
 
     def do_POST(self):
-        self.rfile.read(int(self.headers.get("Content-Length", 0)))
+        request = self.rfile.read(int(self.headers.get("Content-Length", 0)))
+        with open("requests.log", "ab") as log:
+            log.write(request.replace(b"\n", b" ") + b"\n")
         action = self.headers.get("SOAPAction", "").strip('"').rsplit("/", 1)[-1]
         if action in ANSWERS:
             status = 200

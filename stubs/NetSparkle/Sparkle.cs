@@ -48,16 +48,19 @@ namespace AppLimit.NetSparkle
 
         /// <summary>
         /// Checks on a background thread: at once when asked, then once a day while the process runs.
+        /// An update found is announced on the thread that started the loop when it runs a message
+        /// loop (windows then come from one thread only), else on the loop's own thread.
         /// </summary>
         public void StartLoop(bool doInitialCheck)
         {
+            SynchronizationContext starter = SynchronizationContext.Current;
             Thread loop = new Thread(() =>
             {
                 for (bool check = doInitialCheck; ; check = true)
                 {
                     if (check)
                     {
-                        CheckForUpdate();
+                        CheckForUpdate(starter);
                     }
                     Thread.Sleep(checkFrequency);
                 }
@@ -69,7 +72,7 @@ namespace AppLimit.NetSparkle
         /// <summary>
         /// Any failure (unreachable appcast, bad XML, failed download) ends this check quietly.
         /// </summary>
-        private void CheckForUpdate()
+        private void CheckForUpdate(SynchronizationContext starter)
         {
             try
             {
@@ -88,13 +91,35 @@ namespace AppLimit.NetSparkle
                     return;
                 }
 
-                UpdateDetectedEventArgs args = new UpdateDetectedEventArgs { NextAction = nNextUpdateAction.showStandardUserInterface, LatestVersion = newest.Version };
+                SendOrPostCallback announce = _ => Announce(newest.Version, newest.Url);
+                if (starter != null)
+                {
+                    starter.Post(announce, null);
+                }
+                else
+                {
+                    announce(null);
+                }
+            }
+            catch (Exception)
+            {
+            }
+        }
+
+        /// <summary>
+        /// Raises updateDetected, then does what NextAction names. A failed download ends it quietly.
+        /// </summary>
+        private void Announce(Version version, string url)
+        {
+            try
+            {
+                UpdateDetectedEventArgs args = new UpdateDetectedEventArgs { NextAction = nNextUpdateAction.showStandardUserInterface, LatestVersion = version };
                 updateDetected?.Invoke(this, args);
                 if (args.NextAction == nNextUpdateAction.performUpdateUnattended
                     || (args.NextAction == nNextUpdateAction.showStandardUserInterface
-                        && MessageBox.Show(string.Format("Version {0} is available. Do you wish to download and install it now?", newest.Version), "Update available", MessageBoxButtons.YesNo, MessageBoxIcon.Question) == DialogResult.Yes))
+                        && MessageBox.Show(string.Format("Version {0} is available. Do you wish to download and install it now?", version), "Update available", MessageBoxButtons.YesNo, MessageBoxIcon.Question) == DialogResult.Yes))
                 {
-                    InstallUpdate(newest.Url);
+                    InstallUpdate(url);
                 }
             }
             catch (Exception)

@@ -37,7 +37,7 @@ namespace SELVARIA.Shell.SP.SPContextMenu.Helpers {
 					// The path and DLL name are joined as plain strings, so the install path must
 					// already end with a separator.
 					string exePath = ShellSettings.GetInstallPath() + ShellSettings.DLL_NAME;
-					Sparkle netSparkle = new Sparkle(ShellSettings.AppCastURL, exePath) {
+					Sparkle netSparkle = new Sparkle(ShellSettings.GetAppCastUrl(), exePath) {
 						TrustEverySSLConnection = false,
 						ApplicationIcon = Resources.o365.ToBitmap(),
 						ApplicationWindowIcon = Resources.o365

@@ -37,7 +37,8 @@ namespace SELVARIA.Shell.SP.SPContextMenu.Helpers {
             using (new StopWatchHelper("GetIconIsSPOvsSP")) {
 				var SPURI = m_SelectedUri.AbsoluteUri;
                 // Icons are cached per absolute URI, so the Office 365 check runs once per site.
-                Icon icon = CacheLayer.Get < Icon>(SPURI);
+                // The key is prefixed: the sign-in caches the site URL under the same URI.
+                Icon icon = CacheLayer.Get < Icon>("icon:" + SPURI);
                 if (icon != null) {
                     return icon;
                 } else {
@@ -46,7 +47,7 @@ namespace SELVARIA.Shell.SP.SPContextMenu.Helpers {
                     IsOffice365 = ClientContextUtils.IsOffice365(SPURI);
 					// The icon is sized to 16x16 for use in the menu.
 					icon = IsOffice365 ? new Icon(Resources.SPO, new Size(16, 16)) : new Icon(Resources.SPICON, new Size(16, 16));
-					CacheLayer.Add(icon, SPURI, false);
+					CacheLayer.Add(icon, "icon:" + SPURI, false);
 				}
 
                 return icon;

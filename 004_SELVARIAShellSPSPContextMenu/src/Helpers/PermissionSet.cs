@@ -26,5 +26,19 @@ namespace SELVARIA.Shell.SP.SPContextMenu.Helpers
 			RoleName = rname;
 			PrincipalName = pname;
 		}
+
+        /// <summary>
+        /// Two entries are equal when they grant the same role to the same principal, whatever
+        /// the names.
+        /// </summary>
+        public override bool Equals(object obj)
+        {
+            return obj is PermissionSet ps && ps.PrincipalID == PrincipalID && ps.RoleID == RoleID;
+        }
+
+        public override int GetHashCode()
+        {
+            return PrincipalID * 31 + RoleID;
+        }
     }
 }

@@ -419,8 +419,6 @@ namespace SELVARIA.Shell.SP.SPContextMenu.Forms.Metro
                             {
                                 if (m_IsMultiSelected)
                                 {
-                                    // Counts files that reached the check-out step in the loop,
-                                    // whether or not CheckOut was issued.
                                     int CheckOutCount = 0;
 
                                     ProgressWithCancel checkOutProg = new ProgressWithCancel("Retaining Checkout", selectedCount, new DoWorkEventHandler((sender1, e1) =>
@@ -448,11 +446,8 @@ namespace SELVARIA.Shell.SP.SPContextMenu.Forms.Metro
                                                 {
                                                     worker?.ReportProgress(CheckOutCount, "Checking out " + f.Name);
 
-                                                    if (f.IsCheckedOutbyMe())
-                                                    {
-                                                        f.CheckOut();
-                                                        m_ctx.ExecuteQuery();
-                                                    }
+                                                    f.CheckOut();
+                                                    m_ctx.ExecuteQuery();
                                                     worker?.ReportProgress(++CheckOutCount, f.Name + " checked out .");
                                                 }
                                             }
@@ -659,12 +654,12 @@ namespace SELVARIA.Shell.SP.SPContextMenu.Forms.Metro
         }
 
         /// <summary>
-        /// The button's DialogResult is Cancel, so the form closes right after this flag is set and
-        /// FormClosing sees it.
+        /// The form closes right after this flag is set, so FormClosing sees it.
         /// </summary>
         private void btnCancel_Click(object sender, EventArgs e)
         {
             WasCancelClicked = true;
+            DialogResult = DialogResult.Cancel;
         }
 
         /// <summary>
@@ -837,7 +832,7 @@ namespace SELVARIA.Shell.SP.SPContextMenu.Forms.Metro
                             using (FileCheckOutOptionsMetroForm fcooForm = new FileCheckOutOptionsMetroForm(localFile))
                             {
                                 ButtonOptions result = ButtonOptions.No;
-                                if (!SkipAll || NoToAll)
+                                if (!(SkipAll || NoToAll))
                                 {
                                     result = fcooForm.ShowDialog();
                                     // After "Yes to all", later files are checked out without
@@ -948,8 +943,8 @@ namespace SELVARIA.Shell.SP.SPContextMenu.Forms.Metro
 
         private void lbDocLib_Click(object sender, EventArgs e)
         {
-            // Opens the library's default view by joining the site URL and the view URL directly.
-            ControlHelper.LaunchURLProcess(m_ctx.Site.Url + m_List.DefaultViewUrl);
+            // Opens the library's default view by joining the host and the server-relative view URL.
+            ControlHelper.LaunchURLProcess(HostUtils.GetSPHost(new Uri(m_ctx.Site.Url)) + m_List.DefaultViewUrl);
         }
 
         protected override void Dispose(bool disposing)
@@ -1015,7 +1010,6 @@ namespace SELVARIA.Shell.SP.SPContextMenu.Forms.Metro
             //
             this.btnCancel.Anchor = ((System.Windows.Forms.AnchorStyles)((System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Right)));
             this.btnCancel.CausesValidation = false;
-            this.btnCancel.DialogResult = System.Windows.Forms.DialogResult.Cancel;
             this.btnCancel.Location = new System.Drawing.Point(316, 592);
             this.btnCancel.Name = "btnCancel";
             this.btnCancel.Size = new System.Drawing.Size(75, 23);

@@ -37,6 +37,7 @@ namespace SELVARIA.Shell.SP.SPContextMenu.Forms.Metro
             }
             
             m_filename = filename;
+            m_CanRevert = CanRevert;
 
             InitializeComponent();
 
@@ -109,7 +110,7 @@ namespace SELVARIA.Shell.SP.SPContextMenu.Forms.Metro
                     lbmodby.Text = SelectedItem.Modifiedby;
                     lbcomments.Text = SelectedItem.Comments;
                     //Enable Revert Button
-                    btnRevert.Enabled = true;
+                    btnRevert.Enabled = m_CanRevert;
                 }
             }
             else
@@ -119,6 +120,7 @@ namespace SELVARIA.Shell.SP.SPContextMenu.Forms.Metro
         }
 
         private readonly string m_filename;
+        private readonly bool m_CanRevert;
         private ListItemVersionHistory m_CurrentVersion;
 
         

@@ -336,8 +336,6 @@ namespace SELVARIA.Shell.SP.SPContextMenu.Forms.WinForms
                                 if (m_IsMultiSelected)
                                 {
                                     int CheckOutCount = 0;
-                                    // The count rises for every checked-in file reached, whether
-                                    // or not CheckOut was called.
                                     ProgressWithCancel pwc = new ProgressWithCancel("Retaining Checkout", selectedCount, (sender1, e1) =>
                                     {
 
@@ -357,11 +355,8 @@ namespace SELVARIA.Shell.SP.SPContextMenu.Forms.WinForms
                                                     if (f.IsCheckedIn())
                                                     {
                                                         worker?.ReportProgress(CheckOutCount, "Checking out " + f.Name);
-                                                        if (f.IsCheckedOutbyMe())
-                                                        {
-                                                            f.CheckOut();
-                                                            m_ctx.ExecuteQuery();
-                                                        }
+                                                        f.CheckOut();
+                                                        m_ctx.ExecuteQuery();
                                                         worker?.ReportProgress(++CheckOutCount, f.Name + " checked out .");
 
                                                     }
@@ -555,9 +550,10 @@ namespace SELVARIA.Shell.SP.SPContextMenu.Forms.WinForms
 
         private void btnCancel_Click(object sender, EventArgs e)
         {
-            // btnCancel has DialogResult.Cancel, so this click also closes the form. FormClosing
-            // reads this flag to choose the discard path.
+            // The flag is set before the click closes the form, as FormClosing reads it to choose
+            // the discard path.
             WasCancelClicked = true;
+            DialogResult = DialogResult.Cancel;
         }
 
         public void LoadFirstItemInUI()
@@ -568,7 +564,7 @@ namespace SELVARIA.Shell.SP.SPContextMenu.Forms.WinForms
             m_ctx.Load(m_ctx.Site, x => x.Url);
             m_ctx.ExecuteQuery();
             //Regenerate hyperlink
-            ListHelper.SetDocumentLibraryLinkLabel(lbDocLib, m_ctx.Site.Url, m_List);
+            ListHelper.SetDocumentLibraryLinkLabel(lbDocLib, HostUtils.GetSPHost(new Uri(m_ctx.Site.Url)), m_List);
 
             //clear control space
             panel1.Controls.Clear();
@@ -698,9 +694,11 @@ namespace SELVARIA.Shell.SP.SPContextMenu.Forms.WinForms
                         //check if it is not checked out yet
                         if (li.File.CheckOutType == CheckOutType.None && !li.File.IsCheckedOutButNotByMe())
                         {
-                            // filetourl maps a URL to the local path. The path is only used to
-                            // name the file in the dialog.
-                            using (var foco = new FileCheckOutOptionsForm(filetourl[li.File.ServerRelativeUrl]))
+                            // filetourl maps a URL to the local path, found by the URL's path. The
+                            // path is only used to name the file in the dialog.
+                            string localFile = filetourl.FirstOrDefault(kv => string.Equals(Uri.UnescapeDataString(new Uri(kv.Key).AbsolutePath), li.File.ServerRelativeUrl, StringComparison.OrdinalIgnoreCase)).Value
+                                ?? li.File.ServerRelativeUrl;
+                            using (var foco = new FileCheckOutOptionsForm(localFile))
                             {
                                 ButtonOptions opts = ButtonOptions.No;
                                 // After Yes to All or No to All, the dialog is not shown again for

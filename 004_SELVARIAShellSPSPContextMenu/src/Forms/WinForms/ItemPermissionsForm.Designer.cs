@@ -129,7 +129,6 @@ namespace SELVARIA.Shell.SP.SPContextMenu.Forms.WinForms
             // btnCancel
             // 
             this.btnCancel.CausesValidation = false;
-            this.btnCancel.DialogResult = System.Windows.Forms.DialogResult.Cancel;
             this.btnCancel.Location = new System.Drawing.Point(128, 408);
             this.btnCancel.Name = "btnCancel";
             this.btnCancel.Size = new System.Drawing.Size(75, 23);

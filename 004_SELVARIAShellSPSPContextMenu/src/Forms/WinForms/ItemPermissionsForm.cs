@@ -309,11 +309,8 @@ namespace SELVARIA.Shell.SP.SPContextMenu.Forms.WinForms
                                                     if (f.IsCheckedIn())
                                                     {
                                                         worker?.ReportProgress(CheckOutCount, $"Checking out {f.Name}");
-                                                        if (f.IsCheckedOutbyMe())
-                                                        {
-                                                            f.CheckOut();
-                                                            m_ctx.ExecuteQuery();
-                                                        }
+                                                        f.CheckOut();
+                                                        m_ctx.ExecuteQuery();
 
                                                         worker?.ReportProgress(++CheckOutCount, $"{f.Name} checked out .");
                                                     }
@@ -459,7 +456,7 @@ namespace SELVARIA.Shell.SP.SPContextMenu.Forms.WinForms
                 m_ctx.Load(m_List);
                 m_ctx.Load(m_ctx.Site, x => x.Url);
                 m_ctx.ExecuteQuery();
-                ListHelper.SetDocumentLibraryLinkLabel(lbDocLib, m_ctx.Site.Url, m_List);
+                ListHelper.SetDocumentLibraryLinkLabel(lbDocLib, HostUtils.GetSPHost(new Uri(m_ctx.Site.Url)), m_List);
                 if (m_IsMultiSelected)
                 {
                     LoadMultipleFiles();
@@ -824,12 +821,14 @@ namespace SELVARIA.Shell.SP.SPContextMenu.Forms.WinForms
                     {
                         if (itemtobeprocessed.File.CheckOutType == CheckOutType.None && !itemtobeprocessed.File.IsCheckedOutButNotByMe())
                         {
-                            using (FileCheckOutOptionsForm fco = new FileCheckOutOptionsForm(filetourl[itemtobeprocessed.File.ServerRelativeUrl]))
+                            string localFile = filetourl.FirstOrDefault(kv => string.Equals(Uri.UnescapeDataString(new Uri(kv.Key).AbsolutePath), itemtobeprocessed.File.ServerRelativeUrl, StringComparison.OrdinalIgnoreCase)).Value
+                                ?? itemtobeprocessed.File.ServerRelativeUrl;
+                            using (FileCheckOutOptionsForm fco = new FileCheckOutOptionsForm(localFile))
                             {
                                 var button = ButtonOptions.No;
                                 // Once Yes to All is chosen the dialog stops appearing, and each
                                 // later file is checked out without asking.
-                                if (!YesToAll | NoToAll)
+                                if (!(YesToAll | NoToAll))
                                 {
                                     button = fco.ShowDialog();
                                     YesToAll = button == ButtonOptions.YesAll;
@@ -1224,9 +1223,9 @@ namespace SELVARIA.Shell.SP.SPContextMenu.Forms.WinForms
 
         private void btnCancel_Click(object sender, EventArgs e)
         {
-            // The Cancel button also has DialogResult.Cancel, which closes the form. This flag is
-            // set first, so FormClosing takes the discard path.
+            // The flag is set before the form closes, so FormClosing takes the discard path.
             WasCancelClicked = true;
+            DialogResult = DialogResult.Cancel;
         }
     }
 }
