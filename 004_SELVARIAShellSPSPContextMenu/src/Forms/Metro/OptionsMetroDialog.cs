@@ -1,6 +1,7 @@
 using System;
 using System.Drawing;
 using System.Windows.Forms;
+using LanmeRix.Common.Controls.Forms;
 using MetroFramework.Controls;
 using MetroFramework.Forms;
 
@@ -14,34 +15,11 @@ namespace SELVARIA.Shell.SP.SPContextMenu.Forms.Metro
     {
         public static void Build(MetroForm form, string title, string message, string[] buttons, Action<int> answer)
         {
-            form.Text = title;
+            Control layout = OptionsDialog.Build<MetroLabel, MetroButton>(form, title, message, buttons, answer);
             form.BorderStyle = MetroFormBorderStyle.FixedSingle;
-            form.StartPosition = FormStartPosition.CenterScreen;
-            form.MaximizeBox = false;
-            form.MinimizeBox = false;
-            // Also opened from a progress window's worker thread, where no window owns them.
-            form.TopMost = true;
-            form.AutoSize = true;
-            form.AutoSizeMode = AutoSizeMode.GrowAndShrink;
-
             // Below the title that Metro draws in the client area.
             form.Padding = new Padding(0, 0, 20, 20);
-            var layout = new FlowLayoutPanel { FlowDirection = FlowDirection.TopDown, WrapContents = false, AutoSize = true, Location = new Point(20, 60) };
-            layout.Controls.Add(new MetroLabel { Text = message, AutoSize = true, MaximumSize = new Size(420, 0), Margin = new Padding(3, 3, 3, 12) });
-            var row = new FlowLayoutPanel { AutoSize = true };
-            for (int i = 0; i < buttons.Length; i++)
-            {
-                int index = i;
-                var button = new MetroButton { Text = buttons[i], AutoSize = true };
-                button.Click += (s, e) =>
-                {
-                    answer(index);
-                    form.DialogResult = DialogResult.OK;
-                };
-                row.Controls.Add(button);
-            }
-            layout.Controls.Add(row);
-            form.Controls.Add(layout);
+            layout.Location = new Point(20, 60);
         }
     }
 }

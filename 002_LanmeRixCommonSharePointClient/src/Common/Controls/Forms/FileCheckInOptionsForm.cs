@@ -19,7 +19,7 @@ namespace LanmeRix.Common.Controls.Forms
 
         public FileCheckInOptionsForm(string path)
         {
-            OptionsDialog.Build(this, "Check In",
+            OptionsDialog.Build<Label, Button>(this, "Check In",
                 "Unable to check in " + path + " as you must fill out all required properties before checking in this file.",
                 new[] { "Skip", "Skip all", "Cancel" }, i => m_Answer = (CheckInOptions)i);
         }

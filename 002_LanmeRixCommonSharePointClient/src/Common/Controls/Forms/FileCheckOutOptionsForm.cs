@@ -20,7 +20,7 @@ namespace LanmeRix.Common.Controls.Forms
 
         public FileCheckOutOptionsForm(string path)
         {
-            OptionsDialog.Build(this, "Check Out Required",
+            OptionsDialog.Build<Label, Button>(this, "Check Out Required",
                 "This library requires files to be checked out before they are changed. Do you want to check out " + path + "?",
                 new[] { "Yes", "No", "Yes to all", "No to all" }, i => m_Answer = (ButtonOptions)i);
         }

@@ -5,12 +5,15 @@ using System.Windows.Forms;
 namespace LanmeRix.Common.Controls.Forms
 {
     /// <summary>
-    /// Lays out the file option dialogs: a message over a row of buttons. A click hands the
-    /// button's index to the dialog and closes it.
+    /// Lays out the file option dialogs (and their twins in other styles, through the label and
+    /// button types): a message over a row of buttons. A click hands the button's index to the
+    /// dialog and closes it. Returns the panel that holds them.
     /// </summary>
-    internal static class OptionsDialog
+    public static class OptionsDialog
     {
-        public static void Build(Form form, string title, string message, string[] buttons, Action<int> answer)
+        public static Control Build<TLabel, TButton>(Form form, string title, string message, string[] buttons, Action<int> answer)
+            where TLabel : Label, new()
+            where TButton : Button, new()
         {
             form.Text = title;
             form.FormBorderStyle = FormBorderStyle.FixedDialog;
@@ -24,12 +27,12 @@ namespace LanmeRix.Common.Controls.Forms
             form.AutoSizeMode = AutoSizeMode.GrowAndShrink;
 
             var layout = new FlowLayoutPanel { FlowDirection = FlowDirection.TopDown, WrapContents = false, AutoSize = true, Padding = new Padding(8) };
-            layout.Controls.Add(new Label { Text = message, AutoSize = true, MaximumSize = new Size(420, 0), Margin = new Padding(3, 3, 3, 12) });
+            layout.Controls.Add(new TLabel { Text = message, AutoSize = true, MaximumSize = new Size(420, 0), Margin = new Padding(3, 3, 3, 12) });
             var row = new FlowLayoutPanel { AutoSize = true };
             for (int i = 0; i < buttons.Length; i++)
             {
                 int index = i;
-                var button = new Button { Text = buttons[i], AutoSize = true };
+                var button = new TButton { Text = buttons[i], AutoSize = true };
                 button.Click += (s, e) =>
                 {
                     answer(index);
@@ -39,6 +42,7 @@ namespace LanmeRix.Common.Controls.Forms
             }
             layout.Controls.Add(row);
             form.Controls.Add(layout);
+            return layout;
         }
     }
 }
