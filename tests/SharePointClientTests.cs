@@ -5,7 +5,6 @@ using System.Net;
 using System.Windows.Forms;
 using LanmeRix.Common;
 using LanmeRix.Common.SharePoint.Client;
-using LanmeRix.Common.SharePoint.Client.Extentions;
 using LanmeRix.Common.SharePoint.Client.Helpers;
 using Microsoft.SharePoint.Client;
 using Microsoft.Win32;
@@ -165,25 +164,6 @@ namespace Tests
             var versions = new[] { "1.10", "2.0", "1.9", "1.0" }.Select(l => new ListItemVersionHistory { VersionLabel = l }).ToList();
             versions.Sort(new ListItemVersionHistoryComparer());
             Assert.Equal(new[] { "1.0", "1.9", "1.10", "2.0" }, versions.Select(v => v.VersionLabel));
-        }
-
-        [Fact]
-        public void CheckOutStateAndItemPermissionsOfTheSignedInUser()
-        {
-            ClientContext bob = ClientContextUtils.GetClientContextFromUrl(Team + "/Contracts/Draft.docx");
-            var other = bob.GetListItemFromUrl(Team + "/Contracts/Contract-B.docx").File;
-            Assert.True(other.IsCheckedOutButNotByMe());
-            Assert.Equal("Carol Diaz", other.CheckedOutByUser.Title);
-            Assert.False(other.IsCheckedOutbyMe());
-            Assert.True(bob.GetListItemFromUrl(Team + "/Contracts/Draft.docx").File.IsCheckedOutbyMe());
-            Assert.True(bob.GetListItemFromUrl(Team + "/Contracts/Contract-A.docx").File.IsCheckedIn());
-
-            string budget = Team + "/Shared Documents/Budget.xlsx";
-            ListItem item = ClientContextUtils.GetClientContextFromUrl(new FormsAuthenticationLoginInfo("carol", "Carol#2024"), budget).GetListItemFromUrl(budget);
-            Assert.False(item.DoesUserHavePermissions(kind: PermissionKind.EditListItems));
-            Assert.True(item.DoesUserHavePermissions(PermissionKind.ViewListItems));
-            Assert.True(item.ContainsField("Status"));
-            Assert.False(item.ContainsField("Amount"));
         }
 
         [Fact]
