@@ -118,6 +118,37 @@ namespace Tests
             }
         }
 
+        [Fact]
+        public void RefusedSignInAsksAtThePromptUntilRightAndCancelRunsNothing()
+        {
+            string plan = Online + "Plan.docx";
+            OnedriveHelper.TryGetSharePointURL(plan, out Uri uri);
+            string host = HostUtils.GetSPHost(uri), answers = Path.GetTempFileName();
+            // The credential prompt's answers: a wrong password, the right one, then Cancel.
+            System.IO.File.WriteAllText(answers, "alice@example.com\tnope\nalice@example.com\tAlice#2024\n\n");
+            Environment.SetEnvironmentVariable("CREDUI_INPUT", answers);
+            var sites = new List<string>();
+            try
+            {
+                var menu = new SPContextMenu();
+                Root(menu, plan);
+                SignInAs(plan, "alice@example.com", "wrong");
+                menu.SignInAndRun((ctx, files, isOverSize) => sites.Add(ctx.Url));
+                Assert.Equal(new[] { "https://example.sharepoint.com/sites/team/" }, sites);
+                Assert.Equal("Alice#2024", CredentialUtil.GetCredential(host).Password);
+
+                SignInAs(plan, "alice@example.com", "wrong");
+                menu.SignInAndRun((ctx, files, isOverSize) => sites.Add(ctx.Url));
+                Assert.Single(sites);
+                Assert.Equal("wrong", CredentialUtil.GetCredential(host).Password);
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("CREDUI_INPUT", null);
+                System.IO.File.Delete(answers);
+            }
+        }
+
         [Theory]
         [InlineData("0", typeof(ItemMetadataForm))]
         [InlineData("1", typeof(ItemMetadataMetroForm))]

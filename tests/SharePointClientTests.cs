@@ -95,16 +95,6 @@ namespace Tests
         }
 
         [Fact]
-        public void WrongStoredCredentialLeadsToThePrompt()
-        {
-            string file = Online + "/Shared Documents/Notes.txt";
-            CredentialUtil.SetCredentials(HostUtils.GetSPHost(new Uri(file)), "alice@example.com", "wrong");
-            // The prompt is Windows' credui.dll, which is not here: reaching it fails to load it.
-            Assert.IsAssignableFrom<TypeLoadException>(Record.Exception(() => Login("SPO", file, out _)));
-            Assert.Null(CacheLayer.Get<string>(file));
-        }
-
-        [Fact]
         public void ListAndItemFromUrl()
         {
             string file = Team + "/Shared Documents/Specs/Design.docx";

@@ -15,7 +15,8 @@ namespace SharePointClientExample
         /// <summary>
         /// Usage: SharePointClientExample URL [user password]. Without a user the Windows sign-in is used.
         /// A given user is stored for the host, then signs in to SharePoint Online, with Windows for a
-        /// DOMAIN\user name, or with forms otherwise.
+        /// DOMAIN\user name, or with forms otherwise; a refused one is asked for again at the credential
+        /// prompt, and a cancelled prompt ends with "Not signed in.".
         /// </summary>
         public static int Main(string[] args)
         {
@@ -35,12 +36,14 @@ namespace SharePointClientExample
                 else
                 {
                     CredentialUtil.SetCredentials(HostUtils.GetSPHost(new Uri(url)), args[1], args[2]);
-                    if (ClientContextUtils.IsOffice365(url))
-                        ClientContextUtilsTest.LoginPromptUntillSuccess("Sign in", url, url, out ctx);
-                    else if (args[1].Contains(@"\"))
-                        ClientContextUtilsTest.NTLM_LoginPromptUntillSuccess("Sign in", url, url, out ctx);
-                    else
-                        ClientContextUtilsTest.FBA_LoginPromptUntillSuccess("Sign in", url, url, out ctx);
+                    bool signedIn = ClientContextUtils.IsOffice365(url) ? ClientContextUtilsTest.LoginPromptUntillSuccess("Sign in", url, url, out ctx)
+                        : args[1].Contains(@"\") ? ClientContextUtilsTest.NTLM_LoginPromptUntillSuccess("Sign in", url, url, out ctx)
+                        : ClientContextUtilsTest.FBA_LoginPromptUntillSuccess("Sign in", url, url, out ctx);
+                    if (!signedIn)
+                    {
+                        Console.WriteLine("Not signed in.");
+                        return 1;
+                    }
                 }
 
                 List list = ClientContextUtils.GetListFromUrl(ctx, url);
