@@ -33,7 +33,7 @@ namespace SELVARIA.Shell.SP.SPContextMenu
 
         protected override bool CanShowMenu()
         {
-            return SelectedItemPaths.Any(p => OnedriveHelper.TryGetSharePointURL(p, out Uri _));
+            return FirstUrl() != null;
         }
 
         protected override ContextMenuStrip CreateMenu()
@@ -146,7 +146,8 @@ namespace SELVARIA.Shell.SP.SPContextMenu
         /// </summary>
         internal void ShowVersionHistory(ClientContext ctx, List<string> files, bool isOverSize)
         {
-            ListItem item = ctx.GetListItemFromUrl(FirstUrl().AbsoluteUri);
+            Uri url = FirstUrl();
+            ListItem item = ctx.GetListItemFromUrl(url.AbsoluteUri);
             Microsoft.SharePoint.Client.File file = item.File;
             ctx.Load(file.Versions);
             ctx.Load(file.ModifiedBy);
@@ -163,7 +164,7 @@ namespace SELVARIA.Shell.SP.SPContextMenu
             versions.Add(new ListItemVersionHistory
             {
                 ID = (file.MajorVersion * 512 + file.MinorVersion).ToString(), Modified = file.TimeLastModified.ToLocalTime(), Modifiedby = file.ModifiedBy.Title,
-                Size = file.Length.ToString(), Comments = file.CheckInComment, VersionLabel = file.UIVersionLabel, IsCurrentVersion = true, Url = FirstUrl()
+                Size = file.Length.ToString(), Comments = file.CheckInComment, VersionLabel = file.UIVersionLabel, IsCurrentVersion = true, Url = url
             });
             using (var form = new ItemVersionHistoryMetroForm(file.Name, item.DoesUserHavePermissions(PermissionKind.EditListItems), versions))
             {

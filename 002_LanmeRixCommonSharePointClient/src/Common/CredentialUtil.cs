@@ -1,6 +1,7 @@
 using System;
 using System.Security.Cryptography;
 using System.Text;
+using LanmeRix.Common.Helpers;
 using Microsoft.Win32;
 
 namespace LanmeRix.Common
@@ -34,11 +35,8 @@ namespace LanmeRix.Common
         /// </summary>
         public static void SetCredentials(string target, string username, string password)
         {
-            using (var key = Registry.CurrentUser.CreateSubKey(CredentialsKey))
-            {
-                byte[] secret = ProtectedData.Protect(Encoding.UTF8.GetBytes(password ?? string.Empty), null, DataProtectionScope.CurrentUser);
-                key.SetValue(target, new[] { username, Convert.ToBase64String(secret) }, RegistryValueKind.MultiString);
-            }
+            byte[] secret = ProtectedData.Protect(Encoding.UTF8.GetBytes(password ?? string.Empty), null, DataProtectionScope.CurrentUser);
+            RegHelper.WriteRegistry_CurrentUser(CredentialsKey, target, new[] { username, Convert.ToBase64String(secret) }, RegistryValueKind.MultiString);
         }
     }
 }

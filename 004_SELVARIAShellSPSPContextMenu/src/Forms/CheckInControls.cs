@@ -20,13 +20,15 @@ namespace SELVARIA.Shell.SP.SPContextMenu.Forms
         internal readonly TRadio rbYes = new TRadio { Text = "Yes", AutoSize = true };
         internal readonly TRadio rbNo = new TRadio { Text = "No", Checked = true, AutoSize = true };
         internal readonly TText tbComments = new TText { Multiline = true, Size = new Size(314, 93) };
-        internal readonly TButton btnOK = new TButton { Text = "OK", Enabled = false };
+        internal readonly TButton btnOK = new TButton { Text = "OK" };
         internal readonly TButton btnCancel = new TButton { Text = "Cancel", DialogResult = DialogResult.Cancel, CausesValidation = false };
 
         internal CheckInControls(Form form, bool withVersion)
         {
             // Metro forms draw their title in the client area, above y=60.
             int y = form is MetroForm ? 60 : 12;
+            // With the version section, OK waits for a version to be picked.
+            btnOK.Enabled = !withVersion;
             if (withVersion)
             {
                 TableLayoutPanel versions = new TableLayoutPanel { ColumnCount = 2, Size = new Size(314, 68) };

@@ -21,7 +21,6 @@ namespace SELVARIA.Shell.SP.SPContextMenu.Forms.Metro
             var c = new CheckInControls<MetroLabel, MetroRadioButton, MetroTextBox, MetroButton>(this, false);
             BorderStyle = MetroFormBorderStyle.FixedSingle;
             Icon = O365Helper.IsSPorSPO();
-            c.btnOK.Enabled = true;
             c.btnOK.Click += (s, e) =>
             {
                 KeepCheckout = c.rbYes.Checked;

@@ -18,7 +18,6 @@ namespace SELVARIA.Shell.SP.SPContextMenu.Forms.WinForms
         {
             var c = new CheckInControls<Label, RadioButton, TextBox, Button>(this, false);
             Icon = O365Helper.IsSPorSPO();
-            c.btnOK.Enabled = true;
             c.btnOK.Click += (s, e) =>
             {
                 KeepCheckout = c.rbYes.Checked;

@@ -12,7 +12,6 @@ using System.ComponentModel;
 using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
-using static LanmeRix.Common.Enums;
 using SharpShellHelper = SELVARIA.Shell.SP.SPContextMenu.Helpers.SharpShellHelper;
 using ExceptionHelper = SELVARIA.Shell.SP.SPContextMenu.Helpers.ExceptionHelper;
 using O365Helper = SELVARIA.Shell.SP.SPContextMenu.Helpers.O365Helper;
