@@ -22,29 +22,16 @@ namespace Tests
     /// works on its own copy of the sample store; the licence service is the refusing stand-in, so
     /// the gated actions are tried from behind the gate (SignInAndRun).
     /// </summary>
-    public class ContextMenuTests : IDisposable
+    public class ContextMenuTests : SiteStoreTests
     {
         private const string Team = @"\\sp.local\DavWWWRoot\sites\team\";
         private const string Online = @"\\example.sharepoint.com@SSL\DavWWWRoot\sites\team\Shared Documents\";
-        private readonly string m_Store = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".json");
 
         public ContextMenuTests()
         {
-            System.IO.File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "sample-store.json"), m_Store);
-            Environment.SetEnvironmentVariable("SPSTUB_STORE", m_Store);
-            Set(ShellSettings.Regkey_LicensingUrl, Environment.GetEnvironmentVariable("LICENSE_SERVICE_URL"));
-            Set(ShellSettings.Regkey_IgnoreUpdates, "1");
-            Set(ShellSettings.Regkey_UseMetro, "0");
-        }
-
-        public void Dispose()
-        {
-            System.IO.File.Delete(m_Store);
-        }
-
-        private static void Set(string name, string value)
-        {
-            RegHelper.WriteRegistry_CurrentUser(ShellSettings.RegParentKey, name, value, RegistryValueKind.String);
+            Settings.Set(ShellSettings.Regkey_LicensingUrl, Environment.GetEnvironmentVariable("LICENSE_SERVICE_URL"));
+            Settings.Set(ShellSettings.Regkey_IgnoreUpdates, "1");
+            Settings.Set(ShellSettings.Regkey_UseMetro, "0");
         }
 
         /// <summary>
@@ -65,11 +52,6 @@ namespace Tests
         private static ToolStripMenuItem Item(ToolStripMenuItem parent, string text)
         {
             return parent.DropDownItems.Cast<ToolStripMenuItem>().Single(i => i.Text == text);
-        }
-
-        private static ListItem Stored(string url)
-        {
-            return ClientContextUtils.GetClientContextFromUrl(url).GetListItemFromUrl(url);
         }
 
         [Fact]
@@ -155,7 +137,7 @@ namespace Tests
         public void PropertiesOpenInTheStyleTheSettingPicks(string useMetro, Type style)
         {
             string report = Team + @"Shared Documents\Report.docx";
-            Set(ShellSettings.Regkey_UseMetro, useMetro);
+            Settings.Set(ShellSettings.Regkey_UseMetro, useMetro);
             SignInAs(report, "carol", "Carol#2024", true);
             var menu = new SPContextMenu();
             Root(menu, report);
@@ -217,7 +199,7 @@ namespace Tests
 
             Assert.Equal(new[] { "3.0", "2.0", "1.0", "3.0", "2.0", "1.0" }, labels);
             Assert.Equal("Revert Version\nThe file has been reverted to version 1.0.", shown[2]);
-            ListItem item = Stored("http://sp.local/sites/team/Shared Documents/Report.docx");
+            ListItem item = ClientContextUtils.GetListItemFromUrl("http://sp.local/sites/team/Shared Documents/Report.docx");
             Assert.Equal("Report", item["Title"]);
             Assert.Equal("4.0", item.File.UIVersionLabel);
         }
@@ -265,7 +247,7 @@ namespace Tests
                 Ui.Click("OK")(f);
             });
 
-            Microsoft.SharePoint.Client.File file = Stored("http://sp.local/sites/team/Contracts/Contract-A.docx").File;
+            Microsoft.SharePoint.Client.File file = ClientContextUtils.GetListItemFromUrl("http://sp.local/sites/team/Contracts/Contract-A.docx").File;
             Assert.Equal("0.3", file.UIVersionLabel);
             Assert.Equal("Signed in error", file.CheckInComment);
         }
@@ -287,16 +269,15 @@ namespace Tests
             Assert.Equal("License Validation Error\nError Code:InvalidAuthentication Message: We were unable to perform the nessacary application authentication, please contact LanmeRix", shown[1]);
             string activation = System.IO.File.ReadLines(Environment.GetEnvironmentVariable("LICENSE_SERVICE_LOG")).Single(l => l.Contains(details[0]));
             Assert.All(details, d => Assert.Contains(d, activation));
+            Assert.Equal("", RegHelper.ReadRegistry_CurrentUser(ShellSettings.RegParentKey, ShellSettings.Regkey_FirstName));
+            Assert.Equal("", RegHelper.ReadRegistry_CurrentUser(ShellSettings.RegParentKey, ShellSettings.Regkey_ActivationId));
         }
 
         [Fact]
         public void UpdateCheckRunsOnceAtFirstUse()
         {
-            string appcast = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".xml");
-            System.IO.File.WriteAllText(appcast, "<rss xmlns:sparkle=\"http://www.andymatuschak.org/xml-namespaces/sparkle\"><channel><item>" +
-                "<enclosure sparkle:version=\"99.0\" url=\"file:///nonexistent/SPContextMenuSetup.msi\" /></item></channel></rss>");
-            Set(ShellSettings.Regkey_AppCastURL, new Uri(appcast).AbsoluteUri);
-            Set(ShellSettings.Regkey_IgnoreUpdates, "0");
+            Settings.OfferUpdate();
+            Settings.Set(ShellSettings.Regkey_IgnoreUpdates, "0");
             SPContextMenu.Started = false;
             ToolStripMenuItem properties = Item(Root(new SPContextMenu(), Team + @"Shared Documents\Report.docx"), "Edit Properties");
             // The update question (Cancel: no update) comes from the updater beside the licence errors.

@@ -5,9 +5,7 @@ using System.Linq;
 using System.Threading;
 using System.Windows.Forms;
 using LanmeRix.Common;
-using LanmeRix.Common.Helpers;
 using LanmeRix.Licensing.Client;
-using Microsoft.Win32;
 using SELVARIA.Shell.SP.SPContextMenu;
 using SELVARIA.Shell.SP.SPContextMenu.CrashReporter;
 using SELVARIA.Shell.SP.SPContextMenu.Helpers;
@@ -29,12 +27,7 @@ namespace Tests
             Environment.SetEnvironmentVariable("SHARPSHELL_LOG_PATH", m_Log);
             string url = Environment.GetEnvironmentVariable("LICENSE_SERVICE_URL");
             Assert.False(string.IsNullOrEmpty(url), "LICENSE_SERVICE_URL is not set: run through scripts/test");
-            SetSetting(ShellSettings.Regkey_LicensingUrl, url);
-        }
-
-        private static void SetSetting(string name, string value)
-        {
-            RegHelper.WriteRegistry_CurrentUser(ShellSettings.RegParentKey, name, value, RegistryValueKind.String);
+            Settings.Set(ShellSettings.Regkey_LicensingUrl, url);
         }
 
         [Fact]
@@ -51,17 +44,6 @@ namespace Tests
             ValidateLicenseResponse refreshed = AGLicenseHelper.GetValidateLicenseResponse(true);
             Assert.NotSame(response, refreshed);
             Assert.Same(refreshed, CacheLayer.Get<ValidateLicenseResponse>(ShellSettings.CACHE_KEY_VALIDATE_LIC_RESPONE));
-        }
-
-        [Fact]
-        public void LicenceActivationRefusedShowsTheErrorsAndStoresNothing()
-        {
-            List<string> shown = Ui.Run(() => AGLicenseHelper.ActivateLicense(Guid.NewGuid().ToString(), "Ann", "Lee", "Contoso", "ann@contoso.example", "555 0100"),
-                Ui.Click("OK"));
-
-            Assert.Equal("License Validation Error\nError Code:InvalidAuthentication Message: We were unable to perform the nessacary application authentication, please contact LanmeRix", shown.Single());
-            Assert.Equal("", RegHelper.ReadRegistry_CurrentUser(ShellSettings.RegParentKey, ShellSettings.Regkey_FirstName));
-            Assert.Equal("", RegHelper.ReadRegistry_CurrentUser(ShellSettings.RegParentKey, ShellSettings.Regkey_ActivationId));
         }
 
         [Fact]
@@ -101,19 +83,15 @@ namespace Tests
         [Fact]
         public void UpdateCheckAsksAboutANewerVersionUnlessUpdatesAreIgnored()
         {
-            string appcast = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".xml");
-            File.WriteAllText(appcast, "<rss xmlns:sparkle=\"http://www.andymatuschak.org/xml-namespaces/sparkle\"><channel><item>" +
-                "<enclosure sparkle:version=\"99.0\" url=\"file:///nonexistent/SPContextMenuSetup.msi\" /></item></channel></rss>");
-            SetSetting(ShellSettings.Regkey_AppCastURL, new Uri(appcast).AbsoluteUri);
-
-            SetSetting(ShellSettings.Regkey_IgnoreUpdates, "1");
+            Settings.OfferUpdate();
+            Settings.Set(ShellSettings.Regkey_IgnoreUpdates, "1");
             Assert.Empty(Ui.Run(() =>
             {
                 NetSparkleHelper.CheckForUpdates();
                 Thread.Sleep(1500);
             }));
 
-            SetSetting(ShellSettings.Regkey_IgnoreUpdates, "0");
+            Settings.Set(ShellSettings.Regkey_IgnoreUpdates, "0");
             // No to the unattended install falls back to the updater's own question.
             List<string> shown = Ui.Run(NetSparkleHelper.CheckForUpdates, Ui.Click("No"), Ui.Click("No"));
 

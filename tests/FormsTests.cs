@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
@@ -18,21 +17,13 @@ namespace Tests
     /// The extension's (004) properties and permissions forms, each test on its own copy of the sample
     /// site store, signed in as the Windows user (Bob), every window answered as a user would.
     /// </summary>
-    public class FormsTests : IDisposable
+    public class FormsTests : SiteStoreTests
     {
         private const string Report = @"Shared Documents\Report.docx", Design = @"Shared Documents\Specs\Design.docx";
-        private readonly string m_Store = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".json");
 
         public FormsTests()
         {
-            System.IO.File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "sample-store.json"), m_Store);
-            Environment.SetEnvironmentVariable("SPSTUB_STORE", m_Store);
             Ui.SelfClosing.Add(typeof(ProgressWithCancel));
-        }
-
-        public void Dispose()
-        {
-            System.IO.File.Delete(m_Store);
         }
 
         [Fact]

@@ -15,22 +15,10 @@ namespace Tests
     /// <summary>
     /// Jobs of the common SharePoint client (002), each test on its own copy of the sample site store.
     /// </summary>
-    public class SharePointClientTests : IDisposable
+    public class SharePointClientTests : SiteStoreTests
     {
         private const string Team = "http://sp.local/sites/team";
         private const string Online = "https://example.sharepoint.com/sites/team";
-        private readonly string m_Store = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".json");
-
-        public SharePointClientTests()
-        {
-            System.IO.File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "sample-store.json"), m_Store);
-            Environment.SetEnvironmentVariable("SPSTUB_STORE", m_Store);
-        }
-
-        public void Dispose()
-        {
-            System.IO.File.Delete(m_Store);
-        }
 
         [Fact]
         public void WebDavAndLocalPathsToUrl()

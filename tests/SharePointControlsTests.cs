@@ -18,22 +18,15 @@ namespace Tests
     /// Jobs of the field editors and the flow form (003), each test on its own copy of the sample site
     /// store, in a window as the program shows them (the runner runs under Xvfb).
     /// </summary>
-    public class SharePointControlsTests : IDisposable
+    public class SharePointControlsTests : SiteStoreTests
     {
         private const string Team = "http://sp.local/sites/team";
-        private readonly string m_Store = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".json");
         private readonly Form m_Form = new Form { Width = 800, Height = 900 };
 
-        public SharePointControlsTests()
-        {
-            System.IO.File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "sample-store.json"), m_Store);
-            Environment.SetEnvironmentVariable("SPSTUB_STORE", m_Store);
-        }
-
-        public void Dispose()
+        public override void Dispose()
         {
             m_Form.Dispose();
-            System.IO.File.Delete(m_Store);
+            base.Dispose();
         }
 
         [Fact]
@@ -188,12 +181,11 @@ namespace Tests
             ((CheckBox)inputs["urgent"]).Checked = true;
             string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".bin");
             System.IO.File.WriteAllBytes(file, new byte[] { 0, 1, 128, 255 });
-            OnDialog(d =>
+            Ui.Run(((Button)inputs["attachment"].Controls["button1"]).PerformClick, d =>
             {
                 d.Controls.OfType<ComboBox>().First(c => c.DropDownStyle == ComboBoxStyle.DropDown).Text = file;
                 d.Controls.OfType<Button>().First(b => b.Text == "Open").PerformClick();
             });
-            ((Button)inputs["attachment"].Controls["button1"]).PerformClick();
             Assert.True(m_Form.ValidateChildren());
             Assert.True(flow.StartFlow());
 
@@ -251,29 +243,12 @@ namespace Tests
         /// <summary>Chooses people and groups in the people field's address book.</summary>
         private static void Pick(Control peopleEditor, params string[] names)
         {
-            OnDialog(d =>
+            Ui.Run(((Button)peopleEditor.Controls["btnAddressBook"]).PerformClick, d =>
             {
                 foreach (ListViewItem row in d.Controls.OfType<ListView>().Single().Items)
                     row.Selected = names.Contains(row.Text);
                 d.DialogResult = DialogResult.OK;
             });
-            ((Button)peopleEditor.Controls["btnAddressBook"]).PerformClick();
-        }
-
-        /// <summary>Acts on the next modal dialog once it shows.</summary>
-        private static void OnDialog(Action<Form> act)
-        {
-            var timer = new Timer { Interval = 100 };
-            timer.Tick += (s, e) =>
-            {
-                Form dialog = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Modal && f.Visible);
-                if (dialog != null)
-                {
-                    timer.Dispose();
-                    act(dialog);
-                }
-            };
-            timer.Start();
         }
     }
 }
