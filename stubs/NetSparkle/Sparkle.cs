@@ -146,12 +146,7 @@ namespace AppLimit.NetSparkle
         /// </summary>
         private WebResponse Open(string url)
         {
-            WebRequest request = WebRequest.Create(url);
-            if (TrustEverySSLConnection && request is HttpWebRequest http)
-            {
-                http.ServerCertificateValidationCallback = delegate { return true; };
-            }
-            return request.GetResponse();
+            return WebRequest.Create(url).GetResponse();
         }
 
         /// <summary>

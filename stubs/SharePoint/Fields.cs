@@ -4,8 +4,6 @@ using System;
 using System.Linq;
 using System.Security.Cryptography;
 using System.Text;
-using Microsoft.SharePoint.Client.Taxonomy;
-using Newtonsoft.Json.Linq;
 
 namespace Microsoft.SharePoint.Client
 {
@@ -62,36 +60,9 @@ namespace Microsoft.SharePoint.Client
         PeopleAndGroups
     }
 
-    /// <summary>The fields of a list, each made as the class of its kind (FieldText, FieldChoice, TaxonomyField...).</summary>
+    /// <summary>The fields of a list; ClientRuntimeContext.CastTo gives the class of a field's kind (FieldText, FieldChoice, TaxonomyField...).</summary>
     public class FieldCollection : ClientObjectCollection<Field>
     {
-        public Field GetByInternalNameOrTitle(string strName)
-        {
-            return Make<Field>(Context, s => Elements(s).FirstOrDefault(f => (string)f["name"] == strName || (string)f["title"] == strName) ??
-                                             throw new ServerException($"Column '{strName}' does not exist. It may have been deleted by another user."));
-        }
-
-        internal override Type ElementType(JToken e)
-        {
-            switch ((string)e?["type"])
-            {
-                case "Text": return typeof(FieldText);
-                case "Note": return typeof(FieldMultiLineText);
-                case "Number": return typeof(FieldNumber);
-                case "Currency": return typeof(FieldCurrency);
-                case "DateTime": return typeof(FieldDateTime);
-                case "Choice": return typeof(FieldChoice);
-                case "MultiChoice": return typeof(FieldMultiChoice);
-                case "Lookup":
-                case "LookupMulti": return typeof(FieldLookup);
-                case "User":
-                case "UserMulti": return typeof(FieldUser);
-                case "URL": return typeof(FieldUrl);
-                case "TaxonomyFieldType":
-                case "TaxonomyFieldTypeMulti": return typeof(TaxonomyField);
-                default: return typeof(Field);
-            }
-        }
     }
 
     public class Field : ClientObject
@@ -99,7 +70,6 @@ namespace Microsoft.SharePoint.Client
         /// <summary>The stored id, or one made from the internal name.</summary>
         public Guid Id => Get<Guid?>("id") ?? new Guid(MD5.Create().ComputeHash(Encoding.UTF8.GetBytes(InternalName ?? string.Empty)));
         public string InternalName => Get<string>("name");
-        public string StaticName => InternalName;
         public string Title => Get<string>("title");
         public string Description => Get<string>("description");
         public string Group => Get("group", "Custom Columns");
@@ -139,7 +109,6 @@ namespace Microsoft.SharePoint.Client
 
     public class FieldCurrency : FieldNumber
     {
-        public int CurrencyLocaleId => Get("currencyLocaleId", 1033);
     }
 
     public class FieldDateTime : Field
@@ -164,7 +133,6 @@ namespace Microsoft.SharePoint.Client
         /// <summary>The id of the list the values come from, as "{guid}".</summary>
         public string LookupList => Get<string>("lookupList");
         public string LookupField => Get("lookupField", "Title");
-        public Guid LookupWebId => Get<Guid>("lookupWebId");
     }
 
     public class FieldUser : FieldLookup
@@ -187,8 +155,6 @@ namespace Microsoft.SharePoint.Client
 
     public class FieldUserValue : FieldLookupValue
     {
-        public string Email { get; internal set; }
-
         /// <summary>A value naming a user by login name or e-mail; the server resolves it on save.</summary>
         public static FieldUserValue FromUser(string userName)
         {

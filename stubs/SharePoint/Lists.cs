@@ -50,12 +50,8 @@ namespace Microsoft.SharePoint.Client
         public string Title => Get<string>("title");
         public string EntityTypeName => Get<string>("entityTypeName");
         public string DefaultViewUrl => Get<string>("defaultViewUrl");
-        public bool EnableVersioning => Get<bool>("enableVersioning");
         public bool EnableMinorVersions => Get<bool>("enableMinorVersions");
         public bool ForceCheckout => Get<bool>("forceCheckout");
-        public bool Hidden => Get<bool>("hidden");
-        public int BaseTemplate => Get<int>("baseTemplate", 101);
-        public int ItemCount => Srv.Arr(Node, "items").Count();
 
         public FieldCollection Fields => Coll<FieldCollection>("Fields", s => Srv.Fields(Resolve(s)), "name");
 
@@ -112,7 +108,6 @@ namespace Microsoft.SharePoint.Client
     public class CamlQuery
     {
         public string ViewXml { get; set; }
-        public string FolderServerRelativeUrl { get; set; }
 
         public static CamlQuery CreateAllItemsQuery()
         {
@@ -223,8 +218,6 @@ namespace Microsoft.SharePoint.Client
 
     public class Folder : ClientObject
     {
-        public string Name => Srv.RawText(Node ?? new JObject(), "FileLeafRef");
-        public string ServerRelativeUrl => Get<string>("url");
         public ListItem ListItemAllFields => Child<ListItem>("ListItemAllFields", s => Resolve(s));
     }
 

@@ -90,10 +90,6 @@ namespace Microsoft.SharePoint.Client
         {
         }
 
-        public ClientContext(Uri webFullUrl) : base(webFullUrl.AbsoluteUri)
-        {
-        }
-
         public Site Site => m_Site ?? (m_Site = ClientObject.Make<Site>(this, s => s.Web));
         public Web Web => m_Web ?? (m_Web = ClientObject.Make<Web>(this, s => s.Web));
     }
@@ -112,18 +108,12 @@ namespace Microsoft.SharePoint.Client
         }
 
         public ClientRuntimeContext Context { get; internal set; }
-        public bool? ServerObjectIsNull { get; private set; }
 
         public bool IsPropertyAvailable(string propertyName)
         {
             var type = GetType().GetProperty(propertyName)?.PropertyType;
             return m_Loaded.Contains(propertyName) ||
                    (m_LoadedAll && type != null && !typeof(ClientObject).IsAssignableFrom(type));
-        }
-
-        public bool IsObjectPropertyInstantiated(string propertyName)
-        {
-            return m_Children.ContainsKey(propertyName);
         }
 
         public void RefreshLoad()
@@ -161,7 +151,7 @@ namespace Microsoft.SharePoint.Client
 
         internal void Loaded(Srv s, List<string> names)
         {
-            ServerObjectIsNull = Path(s) == null;
+            Path(s);
             if (names.Count == 0 || names.Contains(null))
                 m_LoadedAll = true;
             m_Loaded.UnionWith(names.Where(n => n != null));
@@ -182,14 +172,9 @@ namespace Microsoft.SharePoint.Client
 
         internal T Coll<T>(string name, Func<Srv, IEnumerable<JToken>> elements, string key = "id") where T : ClientObjectCollection
         {
-            var known = m_Children.ContainsKey(name);
-            var c = Child<T>(name, s => { elements(s).Count(); return new JObject(); });
-            if (!known)
-            {
-                c.Elements = elements;
-                c.KeyName = key;
-            }
-            return c;
+            if (!m_Children.TryGetValue(name, out var c))
+                m_Children[name] = c = MakeColl<T>(Context, elements, key);
+            return (T)c;
         }
 
         internal static T Make<T>(ClientRuntimeContext ctx, Func<Srv, JToken> path) where T : ClientObject
@@ -214,7 +199,7 @@ namespace Microsoft.SharePoint.Client
         }
     }
 
-    public class ClientObjectCollection : ClientObject, IEnumerable
+    public class ClientObjectCollection : ClientObject
     {
         internal Func<Srv, IEnumerable<JToken>> Elements;
         internal string KeyName = "id";
@@ -242,16 +227,6 @@ namespace Microsoft.SharePoint.Client
         {
             return (string)e[KeyName];
         }
-
-        IEnumerator IEnumerable.GetEnumerator()
-        {
-            return Items().GetEnumerator();
-        }
-
-        internal virtual IEnumerable Items()
-        {
-            return Snapshot;
-        }
     }
 
     public class ClientObjectCollection<T> : ClientObjectCollection, IEnumerable<T> where T : ClientObject
@@ -271,37 +246,33 @@ namespace Microsoft.SharePoint.Client
             return All().GetEnumerator();
         }
 
-        internal virtual IEnumerable<T> All()
+        IEnumerator IEnumerable.GetEnumerator()
         {
-            return Snapshot.Select(e => Element(Key(e), e)).ToList();
+            return GetEnumerator();
         }
 
-        internal override IEnumerable Items()
+        internal virtual IEnumerable<T> All()
         {
-            return this;
+            return Snapshot.Select(e => Element(Key(e))).ToList();
         }
 
         /// <summary>The element with the given key, the same object on every access.</summary>
-        internal T Element(string key, JToken e = null)
+        internal T Element(string key)
         {
             if (!m_Items.TryGetValue(key, out var item))
-                m_Items[key] = item = Create(key, e);
+                m_Items[key] = item = Create(key);
             return item;
         }
 
-        internal virtual T Create(string key, JToken e)
+        internal virtual T Create(string key)
         {
-            return (T)Make(ElementType(e), Context, ElementPath(key));
+            return Make<T>(Context, ElementPath(key));
         }
 
-        internal virtual Type ElementType(JToken e)
+        private Func<Srv, JToken> ElementPath(string key)
         {
-            return typeof(T);
-        }
-
-        internal Func<Srv, JToken> ElementPath(string key, string missing = "Item does not exist. It may have been deleted by another user.")
-        {
-            return s => Elements(s).FirstOrDefault(x => string.Equals(Key(x), key, StringComparison.OrdinalIgnoreCase)) ?? throw new ServerException(missing);
+            return s => Elements(s).FirstOrDefault(x => string.Equals(Key(x), key, StringComparison.OrdinalIgnoreCase)) ??
+                        throw new ServerException("Item does not exist. It may have been deleted by another user.");
         }
     }
 
@@ -312,14 +283,9 @@ namespace Microsoft.SharePoint.Client
 
     public class ServerException : Exception
     {
-        internal ServerException(string message, string serverErrorTypeName = "Microsoft.SharePoint.SPException", int serverErrorCode = -2146232832) : base(message)
+        internal ServerException(string message) : base(message)
         {
-            ServerErrorTypeName = serverErrorTypeName;
-            ServerErrorCode = serverErrorCode;
         }
-
-        public string ServerErrorTypeName { get; }
-        public int ServerErrorCode { get; }
     }
 
     /// <summary>Thrown when SharePoint Online refuses the sign-in name or password.</summary>

@@ -49,12 +49,10 @@ namespace Microsoft.SharePoint.Client
     public class User : Principal
     {
         public string Email => Get<string>("email");
-        public bool IsSiteAdmin => false;
     }
 
     public class Group : Principal
     {
-        public string Description => Get<string>("description");
         public UserCollection Users => Coll<UserCollection>("Users", s =>
         {
             var ids = Resolve(s)["userIds"].Values<int>().ToList();
@@ -64,24 +62,13 @@ namespace Microsoft.SharePoint.Client
 
     public class UserCollection : ClientObjectCollection<User>
     {
-        public User GetById(int id) => Find(u => (int)u["id"] == id);
-        public User GetByLoginName(string loginName) => Find(u => string.Equals((string)u["loginName"], loginName, StringComparison.OrdinalIgnoreCase));
-        public User GetByEmail(string emailAddress) => Find(u => string.Equals((string)u["email"], emailAddress, StringComparison.OrdinalIgnoreCase));
-
-        private User Find(Func<JToken, bool> match)
-        {
-            return Make<User>(Context, s => Elements(s).FirstOrDefault(match) ?? throw new ServerException("User cannot be found."));
-        }
     }
 
     public class GroupCollection : ClientObjectCollection<Group>
     {
-        public Group GetById(int id) => Find(g => (int)g["id"] == id);
-        public Group GetByName(string name) => Find(g => string.Equals((string)g["title"], name, StringComparison.OrdinalIgnoreCase));
-
-        private Group Find(Func<JToken, bool> match)
+        public Group GetById(int id)
         {
-            return Make<Group>(Context, s => Elements(s).FirstOrDefault(match) ?? throw new ServerException("Group cannot be found."));
+            return Make<Group>(Context, s => Elements(s).FirstOrDefault(g => (int)g["id"] == id) ?? throw new ServerException("Group cannot be found."));
         }
     }
 
@@ -89,20 +76,7 @@ namespace Microsoft.SharePoint.Client
     {
         public int Id => Get<int>("id");
         public string Name => Get<string>("name");
-        public string Description => Get<string>("description");
         public bool Hidden => Get<bool>("hidden");
-        public int Order => Get<int>("order");
-
-        public BasePermissions BasePermissions
-        {
-            get
-            {
-                var bp = new BasePermissions();
-                foreach (var kind in Node?["permissions"]?.Values<string>() ?? new string[0])
-                    bp.Set((PermissionKind)Enum.Parse(typeof(PermissionKind), kind));
-                return bp;
-            }
-        }
     }
 
     public class RoleDefinitionCollection : ClientObjectCollection<RoleDefinition>
@@ -118,13 +92,12 @@ namespace Microsoft.SharePoint.Client
 
     /// <summary>
     /// Either a client-side list (made with a context, handed to RoleAssignments.Add) or the bindings of
-    /// an assignment, whose Add and Remove are sent by RoleAssignment.Update.
+    /// an assignment, whose Remove is sent by RoleAssignment.Update.
     /// </summary>
     public class RoleDefinitionBindingCollection : ClientObjectCollection<RoleDefinition>
     {
         private readonly bool m_ClientSide;
         internal readonly List<RoleDefinition> Local = new List<RoleDefinition>();
-        internal readonly List<RoleDefinition> Added = new List<RoleDefinition>();
         internal readonly List<RoleDefinition> Removed = new List<RoleDefinition>();
 
         internal RoleDefinitionBindingCollection()
@@ -140,23 +113,12 @@ namespace Microsoft.SharePoint.Client
 
         public void Add(RoleDefinition roleDefinition)
         {
-            (m_ClientSide ? Local : Added).Add(roleDefinition);
+            Local.Add(roleDefinition);
         }
 
         public void Remove(RoleDefinition roleDefinition)
         {
-            if (m_ClientSide)
-                Local.Remove(roleDefinition);
-            else
-                Removed.Add(roleDefinition);
-        }
-
-        public void RemoveAll()
-        {
-            if (m_ClientSide)
-                Local.Clear();
-            else
-                Removed.AddRange(this);
+            Removed.Add(roleDefinition);
         }
 
         internal override IEnumerable<RoleDefinition> All()
@@ -183,16 +145,14 @@ namespace Microsoft.SharePoint.Client
             Queue(s => s.OwnAssignment(Owner.Resolve(s), (int)Resolve(s)["principalId"], false).Remove());
         }
 
-        /// <summary>Sends the bindings added to or removed from RoleDefinitionBindings.</summary>
+        /// <summary>Sends the bindings removed from RoleDefinitionBindings.</summary>
         public void Update()
         {
             var bindings = RoleDefinitionBindings;
-            var add = bindings.Added.ToList();
             var remove = bindings.Removed.ToList();
-            bindings.Added.Clear();
             bindings.Removed.Clear();
             Queue(s => s.Bind(Owner.Resolve(s), (int)Resolve(s)["principalId"],
-                add.Select(r => (int)r.Resolve(s)["id"]), remove.Select(r => (int)r.Resolve(s)["id"])));
+                new int[0], remove.Select(r => (int)r.Resolve(s)["id"])));
         }
     }
 
@@ -208,20 +168,9 @@ namespace Microsoft.SharePoint.Client
             return Assignment(s => Elements(s).FirstOrDefault(a => (int)a["principalId"] == (int)principal.Resolve(s)["id"]));
         }
 
-        public RoleAssignment GetByPrincipalId(int principalId)
+        internal override RoleAssignment Create(string key)
         {
-            return Assignment(ElementPath(principalId.ToString(), "Can not find the principal with id: " + principalId + "."));
-        }
-
-        public RoleAssignment GetByPrincipal(Principal principalToFind)
-        {
-            return Assignment(s => Elements(s).FirstOrDefault(a => (int)a["principalId"] == (int)principalToFind.Resolve(s)["id"]) ??
-                                   throw new ServerException("Can not find the principal."));
-        }
-
-        internal override RoleAssignment Create(string key, JToken e)
-        {
-            var ra = base.Create(key, e);
+            var ra = base.Create(key);
             ra.Owner = Owner;
             return ra;
         }
@@ -241,16 +190,6 @@ namespace Microsoft.SharePoint.Client
         public void Set(PermissionKind perm)
         {
             m_Mask = perm == PermissionKind.FullMask ? ulong.MaxValue : perm == PermissionKind.EmptyMask ? m_Mask : m_Mask | Bit(perm);
-        }
-
-        public void Clear(PermissionKind perm)
-        {
-            m_Mask = perm == PermissionKind.FullMask ? 0 : m_Mask & ~Bit(perm);
-        }
-
-        public void ClearAll()
-        {
-            m_Mask = 0;
         }
 
         public bool Has(PermissionKind perm)

@@ -167,7 +167,7 @@ namespace Microsoft.SharePoint.Client
 
         internal static JObject FileOf(JObject item)
         {
-            return item?["file"] as JObject ?? throw new ServerException("File Not Found.", "System.IO.FileNotFoundException", -2147024894);
+            return item?["file"] as JObject ?? throw new ServerException("File Not Found.");
         }
 
         internal static IEnumerable<JObject> Fields(JObject list)
@@ -236,7 +236,7 @@ namespace Microsoft.SharePoint.Client
         internal void Need(JObject o, PermissionKind kind)
         {
             if (!Permissions(o).Has(kind))
-                throw new ServerException("Access denied. You do not have permission to perform this action or access this resource.", "System.UnauthorizedAccessException", -2147024891);
+                throw new ServerException("Access denied. You do not have permission to perform this action or access this resource.");
         }
 
         internal void BreakInheritance(JObject o, bool copyRoleAssignments)
@@ -510,7 +510,7 @@ namespace Microsoft.SharePoint.Client
                 case "User":
                 case "UserMulti":
                     var users = many.Select(id => Principal((int)id)).Where(p => p != null)
-                        .Select(p => new FieldUserValue { LookupId = (int)p["id"], LookupValue = (string)p["title"], Email = (string)p["email"] }).ToArray();
+                        .Select(p => new FieldUserValue { LookupId = (int)p["id"], LookupValue = (string)p["title"] }).ToArray();
                     return type == "User" ? (object)users.FirstOrDefault() : users;
                 case "Lookup":
                 case "LookupMulti":

@@ -12,8 +12,6 @@ namespace Microsoft.SharePoint.Client.Taxonomy
     {
         public Guid SspId => Get<Guid>("sspId");
         public Guid TermSetId => Get<Guid>("termSetId");
-        public Guid AnchorId => Get<Guid>("anchorId");
-        public bool Open => Get<bool>("open");
 
         public void SetFieldValueByValue(ListItem item, TaxonomyFieldValue taxValue)
         {
@@ -41,12 +39,9 @@ namespace Microsoft.SharePoint.Client.Taxonomy
     {
         private readonly List<TaxonomyFieldValue> m_Values = new List<TaxonomyFieldValue>();
 
-        /// <summary>Reads a field value of the form "WssId;#Label|TermGuid;#WssId;#Label|TermGuid".</summary>
+        /// <summary>An empty collection: the project passes no field value text.</summary>
         public TaxonomyFieldValueCollection(ClientRuntimeContext context, string fieldValue, Field creatingField)
         {
-            var parts = (fieldValue ?? string.Empty).Split(new[] { ";#" }, StringSplitOptions.None);
-            for (var i = 0; i + 1 < parts.Length; i += 2)
-                m_Values.Add(Parse(parts[i + 1], int.TryParse(parts[i], out var wssId) ? wssId : -1));
         }
 
         internal TaxonomyFieldValueCollection(ClientRuntimeContext context, IEnumerable<TaxonomyFieldValue> values)
@@ -54,14 +49,11 @@ namespace Microsoft.SharePoint.Client.Taxonomy
             m_Values.AddRange(values);
         }
 
-        public int Count => m_Values.Count;
-        public TaxonomyFieldValue this[int index] => m_Values[index];
-
         /// <summary>Replaces the values with "Label|TermGuid;Label|TermGuid".</summary>
         public void PopulateFromLabelGuidPairs(string text)
         {
             m_Values.Clear();
-            m_Values.AddRange((text ?? string.Empty).Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries).Select(p => Parse(p, -1)));
+            m_Values.AddRange((text ?? string.Empty).Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries).Select(Parse));
         }
 
         public IEnumerator<TaxonomyFieldValue> GetEnumerator()
@@ -74,10 +66,10 @@ namespace Microsoft.SharePoint.Client.Taxonomy
             return GetEnumerator();
         }
 
-        private static TaxonomyFieldValue Parse(string labelGuid, int wssId)
+        private static TaxonomyFieldValue Parse(string labelGuid)
         {
             var bar = labelGuid.LastIndexOf('|');
-            return new TaxonomyFieldValue { Label = labelGuid.Substring(0, Math.Max(bar, 0)), TermGuid = labelGuid.Substring(bar + 1), WssId = wssId };
+            return new TaxonomyFieldValue { Label = labelGuid.Substring(0, Math.Max(bar, 0)), TermGuid = labelGuid.Substring(bar + 1) };
         }
     }
 
@@ -97,18 +89,10 @@ namespace Microsoft.SharePoint.Client.Taxonomy
         {
             return Make<TermStore>(Context, s => Elements(s).FirstOrDefault(t => Guid.Parse((string)t["id"]) == id) ?? throw new ServerException("Specified argument was out of the range of valid values."));
         }
-
-        public TermStore GetByName(string name)
-        {
-            return Make<TermStore>(Context, s => Elements(s).FirstOrDefault(t => (string)t["name"] == name) ?? throw new ServerException("Specified argument was out of the range of valid values."));
-        }
     }
 
     public class TermStore : ClientObject
     {
-        public Guid Id => Get<Guid>("id");
-        public string Name => Get<string>("name");
-
         public TermSet GetTermSet(Guid termSetId)
         {
             return Make<TermSet>(Context, s => Srv.Arr(Resolve(s), "termSets").FirstOrDefault(t => Guid.Parse((string)t["id"]) == termSetId) ??
@@ -118,10 +102,6 @@ namespace Microsoft.SharePoint.Client.Taxonomy
 
     public class TermSet : ClientObject
     {
-        public Guid Id => Get<Guid>("id");
-        public string Name => Get<string>("name");
-        public TermCollection Terms => Coll<TermCollection>("Terms", s => Srv.Arr(Resolve(s), "terms"));
-
         /// <summary>Every term of the set, the children following their parent.</summary>
         public TermCollection GetAllTerms()
         {
@@ -142,6 +122,5 @@ namespace Microsoft.SharePoint.Client.Taxonomy
     {
         public Guid Id => Get<Guid>("id");
         public string Name => Get<string>("name");
-        public TermCollection Terms => Coll<TermCollection>("Terms", s => Srv.Arr(Resolve(s), "terms"));
     }
 }

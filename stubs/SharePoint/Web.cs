@@ -4,23 +4,18 @@ using System;
 using System.Globalization;
 using System.Linq;
 using Microsoft.SharePoint.Client.Utilities;
-using Newtonsoft.Json.Linq;
 
 namespace Microsoft.SharePoint.Client
 {
     public class Site : ClientObject
     {
         public string Url => Get<string>("url");
-        public Guid Id => Get<Guid>("id");
         public Web RootWeb => ((ClientContext)Context).Web;
     }
 
     public class Web : SecurableObject
     {
         public string Url => Get<string>("url");
-        public string Title => Get<string>("title");
-        public Guid Id => Get<Guid>("id");
-        public string ServerRelativeUrl => Url == null ? null : Uri.UnescapeDataString(new Uri(Url).AbsolutePath);
 
         public ListCollection Lists => Coll<ListCollection>("Lists", s => Srv.Arr(Resolve(s), "lists"));
         public UserCollection SiteUsers => Coll<UserCollection>("SiteUsers", s => { Resolve(s); return s.SiteUsers; });
@@ -39,30 +34,6 @@ namespace Microsoft.SharePoint.Client
             });
         }
 
-        public Folder GetFolderByServerRelativeUrl(string serverRelativeUrl)
-        {
-            return Make<Folder>(Context, s => s.ItemByUrl(serverRelativeUrl) is JObject i && Srv.Flag(i, "folder") ? i
-                : throw new ServerException("File Not Found.", "System.IO.FileNotFoundException", -2147024894));
-        }
-
-        /// <summary>A user of the store by login name, account or e-mail; it becomes a user of this site.</summary>
-        public User EnsureUser(string logonName)
-        {
-            var user = Make<User>(Context, s => s.FindPrincipal(logonName) is JObject p && p["userIds"] == null ? p
-                : throw new ServerException($"The specified user {logonName} could not be found."));
-            Queue(s =>
-            {
-                var id = (int)user.Resolve(s)["id"];
-                var ids = (JArray)s.Web["userIds"];
-                if (!ids.Values<int>().Contains(id))
-                {
-                    ids.Add(id);
-                    s.Changed = true;
-                }
-            });
-            return user;
-        }
-
         public ClientResult<bool> DoesUserHavePermissions(BasePermissions permissionMask)
         {
             var result = new ClientResult<bool>();
@@ -79,8 +50,6 @@ namespace Microsoft.SharePoint.Client
 
     public class TimeZone : ClientObject
     {
-        public int Id => Get<int>("id");
-        public string Description => Get<string>("description");
     }
 }
 

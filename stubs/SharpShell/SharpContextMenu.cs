@@ -19,13 +19,7 @@ namespace SharpShell.Attributes
     {
         public COMServerAssociationAttribute(AssociationType associationType, params string[] associations)
         {
-            AssociationType = associationType;
-            Associations = associations;
         }
-
-        public AssociationType AssociationType { get; }
-
-        public IEnumerable<string> Associations { get; }
     }
 }
 
