@@ -8,6 +8,7 @@ using LanmeRix.Common.SharePoint.Client;
 using LanmeRix.Common.SharePoint.Client.Helpers;
 using Microsoft.SharePoint.Client;
 using Microsoft.Win32;
+using Newtonsoft.Json.Linq;
 using Xunit;
 
 namespace Tests
@@ -50,6 +51,11 @@ namespace Tests
             {
                 Assert.True(OnedriveHelper.TryGetSharePointURL(file, out string url));
                 Assert.Equal(Online + "/Shared Documents/Plan.docx", url);
+                // The mount point as registered may differ from the path in letter case.
+                using (var k = Registry.CurrentUser.OpenSubKey(key, true))
+                    k.SetValue("MountPoint", mount.ToUpperInvariant());
+                Assert.True(OnedriveHelper.TryGetSharePointURL(file, out url));
+                Assert.Equal(Online + "/Shared Documents/Plan.docx", url);
             }
             finally
             {
@@ -65,6 +71,19 @@ namespace Tests
             Assert.Equal(Team, ClientContextUtils.GetClientContextFromUrl(new FormsAuthenticationLoginInfo("carol", "Carol#2024"), file).Url);
             var alice = new SharePointOnlineCredentials("alice@example.com", new NetworkCredential("", "Alice#2024").SecurePassword);
             Assert.Equal(Online, ClientContextUtils.GetClientContextFromUrl(alice, Online + "/Shared Documents/Plan.docx").Url);
+
+            // A subsite's own address gives that subsite, not its parent.
+            JObject store = JObject.Parse(System.IO.File.ReadAllText(m_Store));
+            JToken sub = store["sites"][0].DeepClone();
+            sub["url"] = Team + "/sub";
+            ((JArray)store["sites"]).Add(sub);
+            System.IO.File.WriteAllText(m_Store, store.ToString());
+            Assert.Equal(Team + "/sub", ClientContextUtils.GetClientContextFromUrl(Team + "/sub").Url);
+
+            // No context when no address answers: no site there, or refused credentials.
+            Assert.Null(ClientContextUtils.GetClientContextFromUrl("http://sp.local/nosite/x.docx"));
+            Assert.Null(ClientContextUtils.GetClientContextFromUrl(new FormsAuthenticationLoginInfo("carol", "wrong"), file));
+            Assert.Null(ClientContextUtils.GetClientContextFromUrl(new NetworkCredential("dave", "wrong", "SP"), file));
         }
 
         [Theory]

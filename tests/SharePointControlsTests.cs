@@ -50,6 +50,15 @@ namespace Tests
 
             form.Enabled = false;
             Assert.All(editors.Values, e => Assert.False(e.Enabled));
+
+            // A date-only field shows the short date; a date-and-time field the time as well.
+            var due = (DateTimePicker)editors["Due Date"];
+            Assert.Equal(due.Value.ToShortDateString(), due.Text);
+            JObject store = JObject.Parse(System.IO.File.ReadAllText(m_Store));
+            store.SelectToken("$.sites[0].lists[0].fields[?(@.name == 'DueDate')]")["format"] = "DateTime";
+            System.IO.File.WriteAllText(m_Store, store.ToString());
+            due = (DateTimePicker)Show(new SPListItemControl(Item(1)))["Due Date"];
+            Assert.Equal(due.Value.ToShortDateString() + " " + due.Value.ToShortTimeString(), due.Text);
         }
 
         [Fact]
@@ -88,10 +97,16 @@ namespace Tests
         [Fact]
         public void TextStaysWithinTheFieldsLength()
         {
-            var editors = Show(new SPListItemControl(Item(1)));
+            ListItem item = Item(1);
+            var editors = Show(new SPListItemControl(item));
             editors["Title"].Text = new string('x', 256);
             Assert.False(m_Form.ValidateChildren());
             editors["Title"].Text = new string('x', 255);
+            Assert.True(m_Form.ValidateChildren());
+
+            // A text box built for a field of another kind holds only its error label and checks nothing.
+            Field summary = item.ParentList.Fields.Cast<Field>().Single(f => f.InternalName == "Summary");
+            m_Form.Controls.Add(new SPTextBoxControl(summary.Context.CastTo<FieldText>(summary)));
             Assert.True(m_Form.ValidateChildren());
         }
 
@@ -103,6 +118,10 @@ namespace Tests
             Assert.False(m_Form.ValidateChildren());
             url.Text = "";
             Assert.True(m_Form.ValidateChildren());
+            // The link opens the URL last typed.
+            url.Text = "http://sp.local/sites/team/new";
+            Assert.True(m_Form.ValidateChildren());
+            Assert.Equal(url.Text, url.Parent.Controls.OfType<LinkLabel>().Single().Links[0].LinkData);
         }
 
         /// <summary>
@@ -198,6 +217,18 @@ namespace Tests
             Assert.Equal(file, (string)row["attachment"]["name"]);
             Assert.Equal(new byte[] { 0, 1, 128, 255 }, Convert.FromBase64String((string)row["attachment"]["contentBytes"]));
             Assert.Equal("5f1e2d3c-4b5a-4978-8a6b-1c2d3e4f5a01", (string)row["entity"]["FileId"]);
+
+            // A flow whose trigger asks for nothing (no titled input, no required array) starts with the file alone.
+            JObject store = JObject.Parse(System.IO.File.ReadAllText(m_Store));
+            JObject items = (JObject)store.SelectToken("$..flows[0].triggerSchema.properties.rows.items");
+            items.Remove("required");
+            items["properties"] = new JObject { ["entity"] = items["properties"]["entity"] };
+            System.IO.File.WriteAllText(m_Store, store.ToString());
+            flow = new FlowControl(item.ParentList, flow.FlowID, item.File);
+            Assert.Empty(flow.Controls);
+            Ui.Run(() => Assert.True(flow.StartFlow()));
+            post = JObject.Parse(System.IO.File.ReadLines(Environment.GetEnvironmentVariable("FLOW_ENDPOINT_LOG")).Last());
+            Assert.True(JToken.DeepEquals(new JObject { ["entity"] = row["entity"] }, post["body"]["rows"][0]));
         }
 
         private static ListItem Item(int id)

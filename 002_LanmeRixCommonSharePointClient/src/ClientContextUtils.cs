@@ -42,11 +42,13 @@ namespace LanmeRix.Common.SharePoint.Client
                 var url = httppath;
                 if (url.Length > 1)
                 {
-                    // Walk path segments from the last one back, trimming one segment per pass so
-                    // each attempt targets a shorter address, ending at the bare host.
-                    for (int i = split.Length - 1; i != -1; i--)
+                    // The whole address is tried first, then the path segments are walked from the
+                    // last one back, trimming one segment per pass so each attempt targets a
+                    // shorter address, ending at the bare host.
+                    for (int i = split.Length; i != -1; i--)
                     {
-                        url = url.Remove(url.LastIndexOf(split[i], StringComparison.Ordinal), split[i].Length);
+                        if (i < split.Length)
+                            url = url.Remove(url.LastIndexOf(split[i], StringComparison.Ordinal), split[i].Length);
                         if (url.ToLower().Equals("http://") || url.ToLower().Equals("https://"))
                         {
                             // When trimming reaches the bare scheme, the full path is restored,
@@ -76,7 +78,10 @@ namespace LanmeRix.Common.SharePoint.Client
                         catch
                         {
                             // Every exception is swallowed here, so bad credentials look the same
-                            // as a wrong address and the loop keeps trimming.
+                            // as a wrong address and the loop keeps trimming. The failed context is
+                            // disposed and not kept.
+                            cx?.Dispose();
+                            cx = null;
                             continue;
                         }
                         if (cx != null)
@@ -113,9 +118,10 @@ namespace LanmeRix.Common.SharePoint.Client
                 {
                     // Same shortening search as the credential overload, but every attempt signs
                     // in with forms authentication.
-                    for (int i = split.Length - 1; i != -1; i--)
+                    for (int i = split.Length; i != -1; i--)
                     {
-                        url = url.Remove(url.LastIndexOf(split[i], StringComparison.Ordinal), split[i].Length);
+                        if (i < split.Length)
+                            url = url.Remove(url.LastIndexOf(split[i], StringComparison.Ordinal), split[i].Length);
                         if (url.ToLower().Equals("http://") || url.ToLower().Equals("https://"))
                         {
                             url = httppath;
@@ -140,6 +146,8 @@ namespace LanmeRix.Common.SharePoint.Client
                         }
                         catch
                         {
+                            cx?.Dispose();
+                            cx = null;
                             continue;
                         }
                         if (cx != null)
@@ -172,9 +180,10 @@ namespace LanmeRix.Common.SharePoint.Client
                 if (url.Length > 1)
                 {
                     // Same shortening search, using the context's default credentials.
-                    for (int i = split.Length - 1; i != -1; i--)
+                    for (int i = split.Length; i != -1; i--)
                     {
-                        url = url.Remove(url.LastIndexOf(split[i], StringComparison.Ordinal), split[i].Length);
+                        if (i < split.Length)
+                            url = url.Remove(url.LastIndexOf(split[i], StringComparison.Ordinal), split[i].Length);
                         if (url.ToLower().Equals("http://") || url.ToLower().Equals("https://"))
                         {
                             url = httppath;
@@ -197,6 +206,8 @@ namespace LanmeRix.Common.SharePoint.Client
                         }
                         catch
                         {
+                            cx?.Dispose();
+                            cx = null;
                             continue;
                         }
                         if (cx != null)

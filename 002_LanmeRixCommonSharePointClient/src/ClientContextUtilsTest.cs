@@ -157,7 +157,8 @@ namespace LanmeRix.Common.SharePoint.Client
             catch (Exception ex)
             {
                 // The server's error text becomes the dialog message, so the user sees why the
-                // last attempt failed.
+                // last attempt failed. The cached site URL is dropped, so the retry probes again.
+                CacheLayer.Remove(httppath);
                 loginok = LoginPromptUntillSuccess(Heading, ex.Message, httppath, out out_ctx, true);
                
             }
@@ -250,6 +251,7 @@ namespace LanmeRix.Common.SharePoint.Client
             }
             catch (Exception ex)
             {
+                CacheLayer.Remove(httppath);
                 loginok = FBA_LoginPromptUntillSuccess(Heading, ex.Message, httppath, out out_ctx, true);
             }
 
@@ -410,6 +412,7 @@ namespace LanmeRix.Common.SharePoint.Client
             {
                 // A fixed message replaces the exception text on retry.
                 string errmsg = "The user's login name or password is not valid.";
+                CacheLayer.Remove(httppath);
                 loginok = NTLM_LoginPromptUntillSuccess(Heading, errmsg, httppath, out out_ctx, true);
             }
 

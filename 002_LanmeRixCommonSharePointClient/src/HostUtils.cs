@@ -1,4 +1,5 @@
 using System;
+using System.Text.RegularExpressions;
 
 namespace LanmeRix.Common.SharePoint.Client
 {
@@ -35,7 +36,7 @@ namespace LanmeRix.Common.SharePoint.Client
                     if (tmppath.ToLower().Contains("@ssl"))
                     {
                         tmppath = tmppath.Replace(@"\\", @"https://");
-                        tmppath = tmppath.Replace(@"@SSL", string.Empty);
+                        tmppath = Regex.Replace(tmppath, "@SSL", string.Empty, RegexOptions.IgnoreCase);
                     } else
                     {
                         tmppath = tmppath.Replace(@"\\", @"http://");
@@ -49,7 +50,7 @@ namespace LanmeRix.Common.SharePoint.Client
                     }
 
                     string slash = @"/"; string backslash = @"\";
-                    tmppath = tmppath.Replace(@"DavWWWRoot\", @"");
+                    tmppath = Regex.Replace(tmppath, @"DavWWWRoot\\", string.Empty, RegexOptions.IgnoreCase);
                     tmppath = tmppath.Replace(backslash, slash);
                     url = tmppath;
                     sts = true;

@@ -12,7 +12,7 @@ namespace LanmeRix.SharePoint.Client.Controls
     public class SPListItemControl : FlowLayoutPanel
     {
         public event EventHandler<ChangedEventArgs> OnFieldChanged;
-        private bool m_Enable;
+        private bool m_Enable = true;
 
         public SPListItemControl(ListItem li)
         {

@@ -51,7 +51,7 @@ namespace SELVARIA.Shell.SP.SPContextMenu
 
 		/// <summary>
 		/// Reads the "LargeFileNumber" value from the current user's hive under RegParentKey. A
-		/// missing or empty value keeps DefaultLargeNumberofItemsSelected (50).
+		/// missing, empty or non-numeric value keeps DefaultLargeNumberofItemsSelected (50).
 		/// </summary>
 		public static int GetLargeNumberOfFilesSettings()
 		{
@@ -63,8 +63,8 @@ namespace SELVARIA.Shell.SP.SPContextMenu
 				try
 				{
 					int tmpRetVal;
-					int.TryParse(strCount, out tmpRetVal);
-					retVal = tmpRetVal;
+					if (int.TryParse(strCount, out tmpRetVal))
+						retVal = tmpRetVal;
 				}
 				catch { }
 			}

@@ -32,6 +32,11 @@ namespace SharePointClientExample
                 if (args.Length == 1)
                 {
                     ctx = ClientContextUtils.GetClientContextFromUrl(url);
+                    if (ctx == null)
+                    {
+                        Console.WriteLine("No SharePoint site answers at " + url);
+                        return 1;
+                    }
                 }
                 else
                 {

@@ -176,9 +176,9 @@ namespace LanmeRix.Common.SharePoint.Client.Helpers
                         OnedriveHelper.GetSharePointURLFromMountPath(mountpointroot);
                     if (urlnamespace?.Length > 0)
                     {
-                        // The mount root is first swapped for the namespace and then removed,
-                        // which leaves the path relative to the mount.
-                        string suffix = path.Replace(mountpointroot, urlnamespace).Replace(urlnamespace, "");
+                        // The path starts with the mount root, in any letter case; what follows it
+                        // is the path relative to the mount.
+                        string suffix = path.Substring(mountpointroot.Length);
                         string separator = Path.DirectorySeparatorChar.ToString();
                         if (suffix.StartsWith(separator) && suffix.Length >= 1)
                         {
@@ -246,7 +246,7 @@ namespace LanmeRix.Common.SharePoint.Client.Helpers
             }
 
             // otherwise we check for parent if directory is located under mounted drive
-            string url = (path.LastIndexOf("/", StringComparison.Ordinal) > 0) ? path.Substring(0, path.LastIndexOf("/", StringComparison.Ordinal) - 1): path;
+            string url = (path.LastIndexOf("/", StringComparison.Ordinal) > 0) ? path.Substring(0, path.LastIndexOf("/", StringComparison.Ordinal)): path;
             return (IsDirectory(url) && IsOneDriveMounted(url));
         }
 

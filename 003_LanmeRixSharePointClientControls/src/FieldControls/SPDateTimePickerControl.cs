@@ -5,6 +5,7 @@ using LanmeRix.SharePoint.Client.Controls.Properties;
 using Microsoft.SharePoint.Client;
 using System;
 using System.ComponentModel;
+using System.Globalization;
 using System.Windows.Forms;
 
 namespace LanmeRix.SharePoint.Client.Controls.FieldControls
@@ -32,10 +33,15 @@ namespace LanmeRix.SharePoint.Client.Controls.FieldControls
 
             SPField = f;
 
-            // Any display format other than DateOnly switches the picker to the Short format.
-            if (SPField.DisplayFormat != DateTimeFieldFormatType.DateOnly)
+            // A DateOnly field shows the short date; any other display format also shows the time.
+            if (SPField.DisplayFormat == DateTimeFieldFormatType.DateOnly)
             {
                 Format = DateTimePickerFormat.Short;
+            }
+            else
+            {
+                Format = DateTimePickerFormat.Custom;
+                CustomFormat = CultureInfo.CurrentCulture.DateTimeFormat.ShortDatePattern + " " + CultureInfo.CurrentCulture.DateTimeFormat.ShortTimePattern;
             }
             this.ValueChanged += SPDateTimePickerControl_ValueChanged;
         }

@@ -134,6 +134,10 @@ namespace LanmeRix.SharePoint.Client.Controls.FieldControls
                 this.Focus();
                 e.Cancel = true;
             }
+            else
+            {
+                this.ClearToolTip();
+            }
         }
 
         public void LocalizeControl()

@@ -162,6 +162,10 @@ namespace LanmeRix.SharePoint.Client.Controls.FieldControls
         /// </summary>
         private void PopulatePanel()
         {
+            foreach (Control old in pnlUsers.Controls.Cast<Control>().ToList())
+            {
+                old.Dispose();
+            }
             pnlUsers.Controls.Clear();
             if (m_UserValueList == null)
             {

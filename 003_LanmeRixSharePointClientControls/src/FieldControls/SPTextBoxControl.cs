@@ -70,6 +70,11 @@ namespace LanmeRix.SharePoint.Client.Controls.FieldControls
         /// </summary>
         protected override void OnValidating(CancelEventArgs e)
         {
+            // A control built for another field kind holds only its error label: nothing to check.
+            if (SPField == null)
+            {
+                return;
+            }
             if ((Required == true) && (TextLength == 0))
             {
                 this.ShowToolTipError(Resources.MSG_REQUIRED_TITLE, string.Format(Resources.MSG_REQUIRED_TO_HAVE_VALUE, SPField.Title));

@@ -86,12 +86,16 @@ namespace LanmeRix.SharePoint.Client.Controls.FieldControls
         /// </summary>
         private void Tburl_Validated(object sender, EventArgs e)
         {
+            // The link follows the URL that passed validation.
+            lbWebAddy.Links[0].LinkData = tburl.Text;
             OnChanged?.Invoke(this, e);
         }
 
         private void Tburl_Validating(object sender, CancelEventArgs e)
         {
-            // An empty URL always passes. The required flag is not checked here.
+            // An empty URL always passes. The required flag is not checked here. An earlier error
+            // is cleared first.
+            tburl.ClearToolTip();
             if (tburl.Text.Length > 0)
             {
                 var valid = UrlHelper.IsValidUrl(tburl.Text);

@@ -37,8 +37,9 @@ namespace LanmeRix.SharePoint.Client.Controls.Flow
 
             var fieldProperties = blob["properties"]["triggerSchema"]["properties"]["rows"]["items"]["properties"];
 
-            // Throws if the schema has no "required" array.
-            object[] requiredFields = blob["properties"]["triggerSchema"]["properties"]["rows"]["items"]["required"];
+            // A schema with only optional fields has no "required" array.
+            var rowItems = blob["properties"]["triggerSchema"]["properties"]["rows"]["items"];
+            object[] requiredFields = rowItems.ContainsKey("required") ? rowItems["required"] : new object[0];
 
             foreach (var prop in fieldProperties)
             {
@@ -107,9 +108,8 @@ namespace LanmeRix.SharePoint.Client.Controls.Flow
                 RestRequest requestPost = new RestRequest(url.PathAndQuery, Method.POST);
                 string values = GetJSONString(GetFlowValues());
                 // Builds {"rows":[{<values>,"entity":{"FileId":"<guid>"}}]} by string
-                // concatenation; if no field controls exist, values is empty and the leading comma
-                // makes the JSON invalid, so DeserializeObject throws.
-                string jsonPayload = "{\"rows\": [{" + values + ",\"entity\": {\"FileId\": \"" + File.UniqueId.ToString() + "\"}}]}";
+                // concatenation; the comma after values is left out when there are none.
+                string jsonPayload = "{\"rows\": [{" + (values.Length > 0 ? values + "," : string.Empty) + "\"entity\": {\"FileId\": \"" + File.UniqueId.ToString() + "\"}}]}";
                 dynamic payLoad = jss.DeserializeObject(jsonPayload);
                 requestPost.AddJsonBody(payLoad);
                 // Result blocks the calling thread until the POST completes.

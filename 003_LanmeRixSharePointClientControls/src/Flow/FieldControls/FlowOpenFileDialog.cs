@@ -104,15 +104,22 @@ namespace LanmeRix.SharePoint.Client.Controls.Flow.FieldControls
             if (openFileDialog1?.ShowDialog() == DialogResult.OK)
             {
                 var selectedFile = openFileDialog1.FileName;
-                label1.Text=selectedFile;
 
                 // contentBytes holds the file's raw bytes, base64-encoded.
-                using (var openedFileDialog = new BinaryReader(openFileDialog1.OpenFile()))
+                try
                 {
-                    // The filename is stored only after the stream opens, so a file that cannot be
-                    // opened leaves the previous selection in place.
-                    m_Filename = selectedFile;
-                    m_FileContents = Convert.ToBase64String(openedFileDialog.ReadBytes((int)openedFileDialog.BaseStream.Length));
+                    using (var openedFileDialog = new BinaryReader(openFileDialog1.OpenFile()))
+                    {
+                        // The filename is stored only once the file is read, so a file that cannot
+                        // be read leaves the previous selection in place; the reason is shown.
+                        m_FileContents = Convert.ToBase64String(openedFileDialog.ReadBytes((int)openedFileDialog.BaseStream.Length));
+                        m_Filename = selectedFile;
+                        label1.Text = selectedFile;
+                    }
+                }
+                catch (Exception ex) when (ex is IOException || ex is UnauthorizedAccessException)
+                {
+                    MessageBox.Show(ex.Message, "PowerAutomate", MessageBoxButtons.OK, MessageBoxIcon.Error);
                 }
             }
         }

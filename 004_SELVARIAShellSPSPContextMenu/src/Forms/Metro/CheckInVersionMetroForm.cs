@@ -54,6 +54,9 @@ namespace SELVARIA.Shell.SP.SPContextMenu.Forms.Metro
 
             m_IsOverCount = IsOverCount;
 
+            // Without minor versions there is no version to pick, so OK is enabled at once.
+            button1.Enabled = !IsMinorVersionsEnabled;
+
             // The version radios and their descriptions start disabled in the designer. They are
             // enabled only when the library allows minor versions.
             if (isMultipleFilesSelected)
@@ -101,7 +104,9 @@ namespace SELVARIA.Shell.SP.SPContextMenu.Forms.Metro
             {
                 this.KeepCheckout = rbYes.Checked;
                 this.Comment = tbComments.Text;
-                this.PublishAsMajor = rbMajor.Checked;
+                // A version radio that could not be picked leaves PublishAsMajor as set above.
+                if (rbMajor.Enabled)
+                    this.PublishAsMajor = rbMajor.Checked;
                 DialogResult = DialogResult.OK;
                 this.Close();
             }
@@ -116,7 +121,8 @@ namespace SELVARIA.Shell.SP.SPContextMenu.Forms.Metro
         }
 
         /// <summary>
-        /// OK starts disabled, and only a change of either version radio enables it.
+        /// With minor versions OK starts disabled, and only a change of either version radio
+        /// enables it.
         /// </summary>
         private void rb_CheckedChanged(object sender, EventArgs e)
         {

@@ -462,9 +462,10 @@ namespace SELVARIA.Shell.SP.SPContextMenu.Forms.Metro
                                      });
                                     checkOutProg.ShowDialog();
                                 }
-                                else
+                                else if (firstListItem.File.IsCheckedIn())
                                 {
-                                    // Single file: checked out again straight away, without a
+                                    // Single file whose check-in went through (a refused one left
+                                    // it checked out): checked out again straight away, without a
                                     // progress dialog.
                                     firstListItem.File.CheckOut();
                                     msg = firstListItem.File.Name + " is now checked in, but retaining check out.";

@@ -36,6 +36,11 @@ namespace SELVARIA.Shell.SP.SPContextMenu.Forms.WinForms
                 c.rbMajor.Enabled = true;
                 c.rbMinor.Enabled = true;
             }
+            else
+            {
+                // No version to pick: OK is enabled at once.
+                c.btnOK.Enabled = true;
+            }
             if (isMultipleFilesSelected)
             {
                 if (!enableminorversion)
@@ -61,14 +66,17 @@ namespace SELVARIA.Shell.SP.SPContextMenu.Forms.WinForms
             {
                 KeepCheckout = c.rbYes.Checked;
                 Comment = c.tbComments.Text;
-                PublishAsMajor = c.rbMajor.Checked;
+                // A version radio that could not be picked leaves PublishAsMajor as set above.
+                if (c.rbMajor.Enabled)
+                    PublishAsMajor = c.rbMajor.Checked;
                 DialogResult = DialogResult.OK;
                 Close();
             }
         }
 
         /// <summary>
-        /// OK starts disabled, and only a change of either version radio enables it.
+        /// With minor versions OK starts disabled, and only a change of either version radio
+        /// enables it.
         /// </summary>
         private void rb_CheckedChanged(object sender, EventArgs e)
         {

@@ -96,9 +96,9 @@ namespace SELVARIA.Shell.SP.SPContextMenu.Forms.WinForms
             // 
             this.panel1.Anchor = ((System.Windows.Forms.AnchorStyles)(((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Left) | System.Windows.Forms.AnchorStyles.Right)));
             this.panel1.BackColor = System.Drawing.SystemColors.Control;
-            this.panel1.Location = new System.Drawing.Point(0, 0);
+            this.panel1.Location = new System.Drawing.Point(0, 26);
             this.panel1.Name = "panel1";
-            this.panel1.Size = new System.Drawing.Size(560, 490);
+            this.panel1.Size = new System.Drawing.Size(560, 464);
             this.panel1.TabIndex = 33;
             // 
             // ItemMetadataForm

@@ -371,10 +371,10 @@ namespace SELVARIA.Shell.SP.SPContextMenu.Forms.WinForms
                                     };
                                     _ = pwc.ShowDialog();
                                 }
-                                else
+                                else if (li.File.IsCheckedIn())
                                 {
-                                    // This runs after the single-file check-in, whichever way that
-                                    // check-in ended.
+                                    // Only after a check-in that went through: a refused one left
+                                    // the file checked out.
                                     li.File.CheckOut();
                                     msg = li.File.Name + " is now checked in, but retaining check out.";
                                     m_ctx.ExecuteQuery();

@@ -327,8 +327,9 @@ namespace SELVARIA.Shell.SP.SPContextMenu.Forms.WinForms
                                         };
                                         pwc.ShowDialog();
                                     }
-                                    else
+                                    else if (li.File.IsCheckedIn())
                                     {
+                                        // A refused check-in left the file checked out.
                                         li.File.CheckOut();
                                         msg = $"{li.File.Name} is now checked in, but retaining check out.";
                                         m_ctx.ExecuteQuery();
@@ -1062,8 +1063,10 @@ namespace SELVARIA.Shell.SP.SPContextMenu.Forms.WinForms
                     {
                         PermissionSet ps2remove = new PermissionSet(p.Id, p.Title, rd.Id, rd.Name);
                         // Removal is only queued here and the row is hidden. The server is changed
-                        // when Save runs.
-                        m_PermissionRemoveQueue.Add(ps2remove);
+                        // when Save runs. A grant still waiting to be added is just taken off that
+                        // queue.
+                        if (!m_PermissionAddQueue.Remove(ps2remove))
+                            m_PermissionRemoveQueue.Add(ps2remove);
                         lbPermissions.Items.Remove(lvi);
                     }
                 }
