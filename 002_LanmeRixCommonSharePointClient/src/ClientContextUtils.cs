@@ -44,18 +44,12 @@ namespace LanmeRix.Common.SharePoint.Client
                 {
                     // The whole address is tried first, then the path segments are walked from the
                     // last one back, trimming one segment per pass so each attempt targets a
-                    // shorter address, ending at the bare host.
+                    // shorter address, ending at the bare host; trimming that reaches the bare
+                    // scheme ends the search.
                     for (int i = split.Length; i != -1; i--)
                     {
                         if (i < split.Length)
                             url = url.Remove(url.LastIndexOf(split[i], StringComparison.Ordinal), split[i].Length);
-                        if (url.ToLower().Equals("http://") || url.ToLower().Equals("https://"))
-                        {
-                            // When trimming reaches the bare scheme, the full path is restored,
-                            // which makes the check below fail and the attempt use the whole
-                            // address.
-                            url = httppath;
-                        }
                         if (url.ToLower().Equals("http://") || url.ToLower().Equals("https://"))
                         {
                             break;
@@ -124,10 +118,6 @@ namespace LanmeRix.Common.SharePoint.Client
                             url = url.Remove(url.LastIndexOf(split[i], StringComparison.Ordinal), split[i].Length);
                         if (url.ToLower().Equals("http://") || url.ToLower().Equals("https://"))
                         {
-                            url = httppath;
-                        }
-                        if (url.ToLower().Equals("http://") || url.ToLower().Equals("https://"))
-                        {
                             break;
                         }
                         if (url.EndsWith("/"))
@@ -184,10 +174,6 @@ namespace LanmeRix.Common.SharePoint.Client
                     {
                         if (i < split.Length)
                             url = url.Remove(url.LastIndexOf(split[i], StringComparison.Ordinal), split[i].Length);
-                        if (url.ToLower().Equals("http://") || url.ToLower().Equals("https://"))
-                        {
-                            url = httppath;
-                        }
                         if (url.ToLower().Equals("http://") || url.ToLower().Equals("https://"))
                         {
                             break;

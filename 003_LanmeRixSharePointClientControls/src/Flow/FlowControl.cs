@@ -35,10 +35,10 @@ namespace LanmeRix.SharePoint.Client.Controls.Flow
             var jss = new JavaScriptSerializer();
             dynamic blob = jss.DeserializeObject(something.SynchronizationData);
 
-            var fieldProperties = blob["properties"]["triggerSchema"]["properties"]["rows"]["items"]["properties"];
+            var rowItems = blob["properties"]["triggerSchema"]["properties"]["rows"]["items"];
+            var fieldProperties = rowItems["properties"];
 
             // A schema with only optional fields has no "required" array.
-            var rowItems = blob["properties"]["triggerSchema"]["properties"]["rows"]["items"];
             object[] requiredFields = rowItems.ContainsKey("required") ? rowItems["required"] : new object[0];
 
             foreach (var prop in fieldProperties)
