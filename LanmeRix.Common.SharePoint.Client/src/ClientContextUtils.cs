@@ -365,9 +365,9 @@ namespace LanmeRix.Common.SharePoint.Client
                 // Use relative URL (path) instead of absolute URL
                 // Using just the path should improve from matching issues if the source was https. and our client context was http. 
                 // and media services states the port number explicitly
-                var fullURL = httpPathAsUri.LocalPath.Replace("%20", "");  
+                var serverRelativeUrl = httpPathAsUri.LocalPath.Replace("%20", "");  
                 
-                var remoteFile = cx.Web.GetFileByServerRelativeUrl(fullURL);
+                var remoteFile = cx.Web.GetFileByServerRelativeUrl(serverRelativeUrl);
  
                 cx.Load(remoteFile);
                 // Throws when no file exists at the path, because ServerException is not caught.
