@@ -95,7 +95,7 @@ namespace LanmeRix.Common.SharePoint.Client.Helpers
         /// </summary>
         public static string GetMountPointRoot(string path)
         {
-            string strurl = string.Empty;
+            string mountpointroot = string.Empty;
             using (var key = Registry.CurrentUser.OpenSubKey(OneDriveProvidersWithSyncEngine))
             {
                 if (key != null)
@@ -113,7 +113,7 @@ namespace LanmeRix.Common.SharePoint.Client.Helpers
                                     var mountpointpath = oneDrivePersonalPath.ToString();
                                     if (path.ToLower().StartsWith(mountpointpath.ToLower()))
                                     {
-                                        strurl = mountpointpath;
+                                        mountpointroot = mountpointpath;
                                     }
                                 }
                             }
@@ -122,7 +122,7 @@ namespace LanmeRix.Common.SharePoint.Client.Helpers
                 }
             }
 
-            return strurl;
+            return mountpointroot;
 
         }
 
@@ -246,8 +246,8 @@ namespace LanmeRix.Common.SharePoint.Client.Helpers
             }
 
             // otherwise we check for parent if directory is located under mounted drive
-            string url = (path.LastIndexOf("/", StringComparison.Ordinal) > 0) ? path.Substring(0, path.LastIndexOf("/", StringComparison.Ordinal)): path;
-            return (IsDirectory(url) && IsOneDriveMounted(url));
+            string parentpath = (path.LastIndexOf("/", StringComparison.Ordinal) > 0) ? path.Substring(0, path.LastIndexOf("/", StringComparison.Ordinal)): path;
+            return (IsDirectory(parentpath) && IsOneDriveMounted(parentpath));
         }
 
         public static bool IsDriveLetter(string path)
