@@ -187,8 +187,7 @@ namespace LanmeRix.Common.SharePoint.Client.Helpers
 
                         if (!urlnamespace.EndsWith("/")) { urlnamespace = urlnamespace + "/"; }
 
-                        var composedspurl = urlnamespace + suffix;
-                        SharePointUrl = composedspurl;
+                        SharePointUrl = urlnamespace + suffix;
                         sts = true;
                     }
 
