@@ -10,17 +10,17 @@ namespace LanmeRix.Common.SharePoint.Client
         /// Shows the list title as a link to its default view. A null list or an empty host shows
         /// "Error" instead.
         /// </summary>
-        public static void SetDocumentLibraryLinkLabel(LinkLabel lbDocLib, string SPHost, List listx)
+        public static void SetDocumentLibraryLinkLabel(LinkLabel lbDocLib, string SPHost, List list)
         {
             if (lbDocLib != null)
             {
-                if (listx != null && !string.IsNullOrEmpty(SPHost))
+                if (list != null && !string.IsNullOrEmpty(SPHost))
                 {
-                    lbDocLib.Text = listx.Title;
+                    lbDocLib.Text = list.Title;
 
-                    string link = SPHost + listx.DefaultViewUrl;
+                    string link = SPHost + list.DefaultViewUrl;
                     lbDocLib.Links.Clear();
-                    lbDocLib.Links.Add(0, listx.Title.Length, link);
+                    lbDocLib.Links.Add(0, list.Title.Length, link);
                     // Removing the handler before adding it stops a second subscription when the
                     // label is set up again.
                     lbDocLib.LinkClicked -= ControlHelper.lbDocLib_LinkClicked;
