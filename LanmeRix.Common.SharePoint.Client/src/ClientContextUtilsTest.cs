@@ -17,9 +17,6 @@ namespace LanmeRix.Common.SharePoint.Client
         // Additional method to probe for site root urls
         private static ClientContext GetClientContextFromUrlOptimized(string inurlstr, ICredentials credentials = null)
         {
-            var watchxx = new System.Diagnostics.Stopwatch();
-            watchxx.Start();
-
             Uri inurl = new Uri(inurlstr);
 
             ClientContext ctx = null;
@@ -52,7 +49,6 @@ namespace LanmeRix.Common.SharePoint.Client
 
             }
 
-            watchxx.Stop();
             return ctx;
         }
 
@@ -282,9 +278,6 @@ namespace LanmeRix.Common.SharePoint.Client
         // Additional method to probe for site root urls
         private static ClientContext FBA_GetClientContextFromUrlOptimized(string inurlstr, FormsAuthenticationLoginInfo credentials = null)
         {
-            var watchxx = new System.Diagnostics.Stopwatch();
-            watchxx.Start();
-
             Uri inurl = new Uri(inurlstr);
 
             ClientContext ctx = null;
@@ -444,9 +437,6 @@ namespace LanmeRix.Common.SharePoint.Client
         // Additional method to probe for site root urls
         private static ClientContext NTLM_GetClientContextFromUrlOptimized(string inurlstr, ICredentials credentials = null)
         {
-            var watchxx = new System.Diagnostics.Stopwatch();
-            watchxx.Start();
-
             Uri inurl = new Uri(inurlstr);
 
             ClientContext ctx = null;
@@ -459,7 +449,6 @@ namespace LanmeRix.Common.SharePoint.Client
                 string url = tmpRootUrl + ss;
                 try
                 {
-                    CredentialCache credCache = new CredentialCache();
                     ctx = new ClientContext(url);
                     ctx.Load(ctx.Site);
                     ctx.Load(ctx.Web);
