@@ -27,8 +27,8 @@ namespace LanmeRix.Common.SharePoint.Client
 
                 // Segments keep their trailing slash, so joining them with no separator rebuilds
                 // the path prefix, for example "/" + "sites/" + "a/".
-                string ss = string.Join(string.Empty, inurl.Segments.Take(i));
-                string url = tmpRootUrl + ss;
+                string pathPrefix = string.Join(string.Empty, inurl.Segments.Take(i));
+                string url = tmpRootUrl + pathPrefix;
                 try
                 {
                     ctx = new ClientContext(url);
@@ -286,8 +286,8 @@ namespace LanmeRix.Common.SharePoint.Client
             for (int i = inurl.Segments.Length; i >= 0; i--)
             {
 
-                string ss = string.Join(string.Empty, inurl.Segments.Take(i));
-                string url = tmpRootUrl + ss;
+                string pathPrefix = string.Join(string.Empty, inurl.Segments.Take(i));
+                string url = tmpRootUrl + pathPrefix;
                 try
                 {
                     ctx = new ClientContext(url);
@@ -445,8 +445,8 @@ namespace LanmeRix.Common.SharePoint.Client
             for (int i = inurl.Segments.Length; i >= 0; i--)
             {
 
-                string ss = string.Join(string.Empty, inurl.Segments.Take(i));
-                string url = tmpRootUrl + ss;
+                string pathPrefix = string.Join(string.Empty, inurl.Segments.Take(i));
+                string url = tmpRootUrl + pathPrefix;
                 try
                 {
                     ctx = new ClientContext(url);
