@@ -162,13 +162,13 @@ namespace Microsoft.SharePoint.Client
 
     public class File : ClientObject
     {
-        private JObject F => Node?["file"] as JObject;
+        private JObject FileNode => Node?["file"] as JObject;
 
         public string Name => Srv.RawText(Node ?? new JObject(), "FileLeafRef");
         public string ServerRelativeUrl => Get<string>("url");
         public Guid UniqueId => Get<Guid>("uniqueId");
-        public long Length => (long?)F?["size"] ?? 0;
-        public CheckOutType CheckOutType => F == null || F["checkedOutById"]?.Type != JTokenType.Integer ? CheckOutType.None : CheckOutType.Online;
+        public long Length => (long?)FileNode?["size"] ?? 0;
+        public CheckOutType CheckOutType => FileNode == null || FileNode["checkedOutById"]?.Type != JTokenType.Integer ? CheckOutType.None : CheckOutType.Online;
         public User CheckedOutByUser => Child<User>("CheckedOutByUser", s => s.Principal(Srv.CheckedOutBy(Resolve(s))));
         public string UIVersionLabel => Node == null ? null : Srv.Label(Node);
         public int MajorVersion => Srv.Numbers(UIVersionLabel).Major;
@@ -193,7 +193,7 @@ namespace Microsoft.SharePoint.Client
             }
         }
 
-        private JObject Current => F?["versions"]?.LastOrDefault() as JObject;
+        private JObject Current => FileNode?["versions"]?.LastOrDefault() as JObject;
 
         public void CheckOut()
         {
