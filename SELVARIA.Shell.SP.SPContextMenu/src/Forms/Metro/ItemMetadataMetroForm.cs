@@ -60,10 +60,10 @@ namespace SELVARIA.Shell.SP.SPContextMenu.Forms.Metro
         private readonly Dictionary<string, object> m_fieldstoupdate = new Dictionary<string, object>();
 
         /// <summary>
-        /// True once this dialog has checked out at least one file. Despite the name, it means
-        /// "checked out by us" and drives the close-time prompts.
+        /// True once this dialog has checked out at least one file; it drives the close-time
+        /// prompts.
         /// </summary>
-        private bool WasCheckedIn = false;
+        private bool WasCheckedOut = false;
 
         private readonly int selectedCount;
         /// <summary>
@@ -172,7 +172,7 @@ namespace SELVARIA.Shell.SP.SPContextMenu.Forms.Metro
         {
             // Not cancelled: offer to check in. Cancelled: offer to discard the checkout (else
             // branch).
-            if (WasCheckedIn && !WasCancelClicked)
+            if (WasCheckedOut && !WasCancelClicked)
             {
                 // The single-file message and the version numbers passed to the check-in form come
                 // from the first resolved item only.
@@ -486,7 +486,7 @@ namespace SELVARIA.Shell.SP.SPContextMenu.Forms.Metro
             {
                 // Discard branch: reached only after Cancel, and only when this dialog had checked
                 // something out.
-                if (WasCancelClicked && WasCheckedIn)
+                if (WasCancelClicked && WasCheckedOut)
                 {
                     string msg;
                     int DiscardCount = 0;
@@ -708,7 +708,7 @@ namespace SELVARIA.Shell.SP.SPContextMenu.Forms.Metro
                         m_ctx.ExecuteQuery();
                         // Marks that this dialog owns a checkout, so closing will prompt to check
                         // in or discard.
-                        WasCheckedIn = true;
+                        WasCheckedOut = true;
                     }
                 }
                 // refresh list item Data
@@ -846,7 +846,7 @@ namespace SELVARIA.Shell.SP.SPContextMenu.Forms.Metro
                                 {
                                     tempListItem.File.CheckOut();
                                     m_ctx.ExecuteQuery();
-                                    WasCheckedIn = true;
+                                    WasCheckedOut = true;
                                 }
                             }
                         }

@@ -37,7 +37,7 @@ namespace SELVARIA.Shell.SP.SPContextMenu.Forms.WinForms
         private readonly ClientContext m_ctx;
         private readonly List m_List;
         private readonly bool m_IsMultiSelected;
-        bool WasCheckedIn = false;
+        bool WasCheckedOut = false;
         readonly int selectedCount = 0;
         public ItemMetadataForm(ClientContext ctx, List<string> SelectedFiles, bool IsOverSize)
         {
@@ -126,7 +126,7 @@ namespace SELVARIA.Shell.SP.SPContextMenu.Forms.WinForms
         {
             // Runs only when this form checked a file out and Cancel was not clicked. Closing from
             // the title bar also leaves WasCancelClicked false, so it takes this path.
-            if (WasCheckedIn && !WasCancelClicked)
+            if (WasCheckedOut && !WasCancelClicked)
             {
 
                 var li = sp_SelectedFilesListItems.First();
@@ -392,7 +392,7 @@ namespace SELVARIA.Shell.SP.SPContextMenu.Forms.WinForms
 
             }
             //If form closed due to cancel hit, enabled and file was checked in. (discarded unchanged metadangta, but file was checked in)
-            else if (WasCancelClicked && WasCheckedIn)
+            else if (WasCancelClicked && WasCheckedOut)
             {
                 //Check if User wants to discard checkout
                 if (MessageBox.Show("Do you wish to discard the checked out file(s)?", "Discard Checkout", MessageBoxButtons.YesNo, MessageBoxIcon.Question) == DialogResult.Yes)
@@ -601,7 +601,7 @@ namespace SELVARIA.Shell.SP.SPContextMenu.Forms.WinForms
                     m_ctx.ExecuteQuery();
                     // Marks that this form made the check-out. That choice decides which prompts
                     // FormClosing shows.
-                    WasCheckedIn = true;
+                    WasCheckedOut = true;
                 }
                 //Reload in case it has not been check out
                 li.File.ListItemAllFields.RefreshLoad();
@@ -715,7 +715,7 @@ namespace SELVARIA.Shell.SP.SPContextMenu.Forms.WinForms
                                 {
                                     li.File.CheckOut();
                                     m_ctx.ExecuteQuery();
-                                    WasCheckedIn = true;
+                                    WasCheckedOut = true;
                                 }
                             }
 

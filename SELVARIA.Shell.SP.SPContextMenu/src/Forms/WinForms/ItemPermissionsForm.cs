@@ -24,7 +24,7 @@ namespace SELVARIA.Shell.SP.SPContextMenu.Forms.WinForms
     public partial class ItemPermissionsForm : BaseForm, SharedMethods
     {
         private bool WasCancelClicked;
-        private bool WasCheckedIn;
+        private bool WasCheckedOut;
 
         private readonly Dictionary<string, string> filetourl = new Dictionary<string, string>();
         private bool m_IsMultiSelected => m_SelectedFiles.Count > 1;
@@ -93,7 +93,7 @@ namespace SELVARIA.Shell.SP.SPContextMenu.Forms.WinForms
         /// </summary>
         private void ItemPermissionsForm_FormClosing(object sender, FormClosingEventArgs e)
         {
-            if (WasCheckedIn)
+            if (WasCheckedOut)
             {
                 if (!WasCancelClicked)
                 {
@@ -345,7 +345,7 @@ namespace SELVARIA.Shell.SP.SPContextMenu.Forms.WinForms
                         }
                     }
                 }
-                else if (WasCancelClicked && WasCheckedIn)
+                else if (WasCancelClicked && WasCheckedOut)
                 {
                     string msg;
                     if (MessageBox.Show("Do you wish to discard the checked out file(s)?", "Discard Checkout", MessageBoxButtons.YesNo, MessageBoxIcon.Question) == DialogResult.Yes)
@@ -635,7 +635,7 @@ namespace SELVARIA.Shell.SP.SPContextMenu.Forms.WinForms
                     {
                         li.File.CheckOut();
                         m_ctx.ExecuteQuery();
-                        WasCheckedIn = true;
+                        WasCheckedOut = true;
                     }
                     else
                     {
@@ -837,11 +837,11 @@ namespace SELVARIA.Shell.SP.SPContextMenu.Forms.WinForms
                                 }
                                 if ((button == ButtonOptions.Yes | YesToAll) && !NoToAll)
                                 {
-                                    // WasCheckedIn is set so that FormClosing offers to check
+                                    // WasCheckedOut is set so that FormClosing offers to check
                                     // these files back in or discard them.
                                     itemtobeprocessed.File.CheckOut();
                                     m_ctx.ExecuteQuery();
-                                    WasCheckedIn = true;
+                                    WasCheckedOut = true;
                                 }
                             }
                         }
