@@ -810,7 +810,7 @@ namespace SELVARIA.Shell.SP.SPContextMenu.Forms.Metro
                 // A working copy: items are removed from it as they are handled, while the
                 // original list stays intact for the close-time prompts.
                 List<Microsoft.SharePoint.Client.ListItem> totallistitems = sp_SelectedFilesListItems.ToList();
-                bool SkipAll = false;
+                bool YesToAll = false;
                 bool NoToAll = false;
 
                 // The increment decrements and then increments, so i stays 0. Each pass handles
@@ -833,16 +833,16 @@ namespace SELVARIA.Shell.SP.SPContextMenu.Forms.Metro
                             using (FileCheckOutOptionsMetroForm fcooForm = new FileCheckOutOptionsMetroForm(localFile))
                             {
                                 ButtonOptions result = ButtonOptions.No;
-                                if (!(SkipAll || NoToAll))
+                                if (!(YesToAll || NoToAll))
                                 {
                                     result = fcooForm.ShowDialog();
                                     // After "Yes to all", later files are checked out without
                                     // showing the form.
-                                    SkipAll = result == ButtonOptions.YesAll;
+                                    YesToAll = result == ButtonOptions.YesAll;
                                     NoToAll = result == ButtonOptions.NOAll;
                                 }
 
-                                if ((result == ButtonOptions.Yes || SkipAll) && !NoToAll)
+                                if ((result == ButtonOptions.Yes || YesToAll) && !NoToAll)
                                 {
                                     tempListItem.File.CheckOut();
                                     m_ctx.ExecuteQuery();

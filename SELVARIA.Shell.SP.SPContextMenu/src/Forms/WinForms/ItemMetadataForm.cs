@@ -685,7 +685,7 @@ namespace SELVARIA.Shell.SP.SPContextMenu.Forms.WinForms
                 {
                     var li = lis[i];
                     //Check if we need to Check in
-                    bool FormEnabled = true;
+                    bool AllowUpdate = true;
                     // Check-out is decided per file. Files that are not checked out by the current
                     // user after this step are skipped silently.
                     if (m_List.ForceCheckout)
@@ -724,9 +724,9 @@ namespace SELVARIA.Shell.SP.SPContextMenu.Forms.WinForms
                         li.File.Context.Load(li.File, f => f.CheckOutType);
                         li.File.ListItemAllFields.RefreshLoad();
                         m_ctx.ExecuteQuery();
-                        FormEnabled = li.File.IsCheckedOutbyMe();
+                        AllowUpdate = li.File.IsCheckedOutbyMe();
                     }
-                    if (FormEnabled)
+                    if (AllowUpdate)
                     {
                         UpdateSingleItem(li);
                         //refresh in case of changes
