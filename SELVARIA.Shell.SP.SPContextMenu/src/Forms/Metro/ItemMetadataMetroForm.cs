@@ -70,7 +70,7 @@ namespace SELVARIA.Shell.SP.SPContextMenu.Forms.Metro
         /// Maps a resolved absolute library URL to the local path it came from, so prompts can show
         /// the path the user picked. Adding the same URL twice throws.
         /// </summary>
-        private readonly Dictionary<string, string> filetourl = new Dictionary<string, string>();
+        private readonly Dictionary<string, string> urltofile = new Dictionary<string, string>();
 
         /// <summary>
         /// Initializes a new instance of the <see cref="ItemMetadataMetroForm"/> class.
@@ -120,7 +120,7 @@ namespace SELVARIA.Shell.SP.SPContextMenu.Forms.Metro
                     {
                         Microsoft.SharePoint.Client.ListItem spitem = GetListItemFromUrl(m_ctx, uri.AbsoluteUri);
                         sp_SelectedFilesListItems.Add(spitem);
-                        filetourl.Add(uri.AbsoluteUri, file);
+                        urltofile.Add(uri.AbsoluteUri, file);
                     }
                 }
 
@@ -828,7 +828,7 @@ namespace SELVARIA.Shell.SP.SPContextMenu.Forms.Metro
                         {
                             // Finds the local path whose URL path, unescaped and compared ignoring
                             // case, matches the file. Falls back to the server-relative URL.
-                            string localFile = filetourl.FirstOrDefault(kv => string.Equals(Uri.UnescapeDataString(new Uri(kv.Key).AbsolutePath), tempListItem.File.ServerRelativeUrl, StringComparison.OrdinalIgnoreCase)).Value
+                            string localFile = urltofile.FirstOrDefault(kv => string.Equals(Uri.UnescapeDataString(new Uri(kv.Key).AbsolutePath), tempListItem.File.ServerRelativeUrl, StringComparison.OrdinalIgnoreCase)).Value
                                 ?? tempListItem.File.ServerRelativeUrl;
                             using (FileCheckOutOptionsMetroForm fcooForm = new FileCheckOutOptionsMetroForm(localFile))
                             {

@@ -33,7 +33,7 @@ namespace SELVARIA.Shell.SP.SPContextMenu.Forms.WinForms
         List<ListItem> sp_SelectedFilesListItems = new List<ListItem>();
         SPListItemControl m_SPListItemControl;
         private readonly Dictionary<string, object> m_fieldstoupdate = new Dictionary<string, object>();
-        Dictionary<string, string> filetourl = new Dictionary<string, string>();
+        Dictionary<string, string> urltofile = new Dictionary<string, string>();
         private readonly ClientContext m_ctx;
         private readonly List m_List;
         private readonly bool m_IsMultiSelected;
@@ -78,7 +78,7 @@ namespace SELVARIA.Shell.SP.SPContextMenu.Forms.WinForms
                         sp_SelectedFilesListItems.Add(selectedlistitem);
                         // Dictionary.Add throws ArgumentException on a repeated URL, so selecting
                         // the same file twice fails the constructor.
-                        filetourl.Add(uri.AbsoluteUri, file);
+                        urltofile.Add(uri.AbsoluteUri, file);
 
                     }
                 }
@@ -693,9 +693,9 @@ namespace SELVARIA.Shell.SP.SPContextMenu.Forms.WinForms
                         //check if it is not checked out yet
                         if (li.File.CheckOutType == CheckOutType.None && !li.File.IsCheckedOutButNotByMe())
                         {
-                            // filetourl maps a URL to the local path, found by the URL's path. The
+                            // urltofile maps a URL to the local path, found by the URL's path. The
                             // path is only used to name the file in the dialog.
-                            string localFile = filetourl.FirstOrDefault(kv => string.Equals(Uri.UnescapeDataString(new Uri(kv.Key).AbsolutePath), li.File.ServerRelativeUrl, StringComparison.OrdinalIgnoreCase)).Value
+                            string localFile = urltofile.FirstOrDefault(kv => string.Equals(Uri.UnescapeDataString(new Uri(kv.Key).AbsolutePath), li.File.ServerRelativeUrl, StringComparison.OrdinalIgnoreCase)).Value
                                 ?? li.File.ServerRelativeUrl;
                             using (var foco = new FileCheckOutOptionsForm(localFile))
                             {

@@ -26,7 +26,7 @@ namespace SELVARIA.Shell.SP.SPContextMenu.Forms.WinForms
         private bool WasCancelClicked;
         private bool WasCheckedOut;
 
-        private readonly Dictionary<string, string> filetourl = new Dictionary<string, string>();
+        private readonly Dictionary<string, string> urltofile = new Dictionary<string, string>();
         private bool m_IsMultiSelected => m_SelectedFiles.Count > 1;
         private readonly int selectedCount;
         private List<PermissionSet> sp_FirstSelectedItemPermissions = new List<PermissionSet>();
@@ -75,7 +75,7 @@ namespace SELVARIA.Shell.SP.SPContextMenu.Forms.WinForms
                     sp_SelectedFilesListItems.Add(li);
                     // The key is each file's SharePoint URL and the value its local path. A
                     // repeated URL makes Add throw.
-                    filetourl.Add(url.AbsoluteUri, file);
+                    urltofile.Add(url.AbsoluteUri, file);
                 }
             }
             OnedriveHelper.TryGetSharePointURL(FirstfilePath, out m_FirstSelectedFileUri);
@@ -822,7 +822,7 @@ namespace SELVARIA.Shell.SP.SPContextMenu.Forms.WinForms
                     {
                         if (itemtobeprocessed.File.CheckOutType == CheckOutType.None && !itemtobeprocessed.File.IsCheckedOutButNotByMe())
                         {
-                            string localFile = filetourl.FirstOrDefault(kv => string.Equals(Uri.UnescapeDataString(new Uri(kv.Key).AbsolutePath), itemtobeprocessed.File.ServerRelativeUrl, StringComparison.OrdinalIgnoreCase)).Value
+                            string localFile = urltofile.FirstOrDefault(kv => string.Equals(Uri.UnescapeDataString(new Uri(kv.Key).AbsolutePath), itemtobeprocessed.File.ServerRelativeUrl, StringComparison.OrdinalIgnoreCase)).Value
                                 ?? itemtobeprocessed.File.ServerRelativeUrl;
                             using (FileCheckOutOptionsForm fco = new FileCheckOutOptionsForm(localFile))
                             {
