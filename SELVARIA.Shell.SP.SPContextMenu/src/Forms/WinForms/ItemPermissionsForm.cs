@@ -723,8 +723,8 @@ namespace SELVARIA.Shell.SP.SPContextMenu.Forms.WinForms
                     {
                         List<PermissionSet> ci_psl = GetPermissionsFor(CurrentItemToBeChecked);
                         // Grants are matched on principal and role ids, not on names.
-                        var T = ci_psl.Where(lst1 => !FoundOnFirst.Any(x => x.PrincipalID == lst1.PrincipalID && x.RoleID == lst1.RoleID)).ToList();
-                        foreach (var item in T)
+                        var NotFoundOnFirst = ci_psl.Where(lst1 => !FoundOnFirst.Any(x => x.PrincipalID == lst1.PrincipalID && x.RoleID == lst1.RoleID)).ToList();
+                        foreach (var item in NotFoundOnFirst)
                         {
                             if (!FoundDistinctTolOtherFiles.Any(ps => ps.PrincipalID == item.PrincipalID && ps.RoleID == item.RoleID))
                             {
