@@ -94,7 +94,7 @@ namespace SELVARIA.Shell.SP.SPContextMenu.Forms.Metro
         /// <summary>
         /// MultiSelect is off, so SelectedItems[0] is the only selection.
         /// </summary>
-        private void listBox1_SelectedIndexChanged(object sender, EventArgs e)
+        private void listView1_SelectedIndexChanged(object sender, EventArgs e)
         {
             if (listView1.SelectedItems.Count > 0)
             {
@@ -194,7 +194,7 @@ namespace SELVARIA.Shell.SP.SPContextMenu.Forms.Metro
             this.listView1.TabIndex = 13;
             this.listView1.UseCompatibleStateImageBehavior = false;
             this.listView1.View = View.LargeIcon;
-            this.listView1.SelectedIndexChanged += new EventHandler(this.listBox1_SelectedIndexChanged);
+            this.listView1.SelectedIndexChanged += new EventHandler(this.listView1_SelectedIndexChanged);
             // 
             // chVersionLabel
             // 
