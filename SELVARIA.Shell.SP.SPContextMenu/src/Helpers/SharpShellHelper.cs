@@ -63,25 +63,25 @@ namespace SELVARIA.Shell.SP.SPContextMenu.Helpers {
 		/// <summary>
 		/// Checks the and warn lotsof files selected.
 		/// </summary>
-		/// <param name="mfs">if set to <c>true</c> [mfs].</param>
-		/// <param name="oc">if set to <c>true</c> [oc].</param>
+		/// <param name="isMultipleFilesSelected">if set to <c>true</c> [is multiple files selected].</param>
+		/// <param name="isOverCount">if set to <c>true</c> [is over count].</param>
 		/// <returns><c>true</c> if the operation may proceed, <c>false</c> otherwise.</returns>
-		public static bool CheckandWarnLotsofFilesSelected(bool mfs, bool oc) {
+		public static bool CheckandWarnLotsofFilesSelected(bool isMultipleFilesSelected, bool isOverCount) {
 			//If the user select many files
-			if (mfs & oc) {
+			if (isMultipleFilesSelected & isOverCount) {
 				//show a message box and see what they say
 				return MessageBox.Show("You have selected a large number of files, proceeding with the operation may take an extended amount of time. Are you sure you wish to proceed?", "Large number of files selected", MessageBoxButtons.OKCancel, MessageBoxIcon.Exclamation) == DialogResult.OK;
-			} else if (mfs && !oc) {
+			} else if (isMultipleFilesSelected && !isOverCount) {
 				// Many files without the second flag set proceeds without asking.
 				return true;
-			} else if (!mfs && !oc) {
+			} else if (!isMultipleFilesSelected && !isOverCount) {
 				return true;
 			}
 
 			// but just incase!
 			MessageBox.Show("not here");
-			// Reached only when mfs is false and oc is true: a box is shown and the operation is
-			// refused.
+			// Reached only when isMultipleFilesSelected is false and isOverCount is true: a box is
+			// shown and the operation is refused.
 			return false;
 		}
 	}

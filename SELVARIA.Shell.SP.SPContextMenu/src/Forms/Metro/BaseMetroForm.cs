@@ -11,9 +11,9 @@ namespace SELVARIA.Shell.SP.SPContextMenu.Forms.Metro
         /// <summary>
         /// True when the operation may go on; see SharpShellHelper.CheckandWarnLotsofFilesSelected.
         /// </summary>
-        protected bool CheckandWarnLotsofFilesSelected(bool mfs, bool oc)
+        protected bool CheckandWarnLotsofFilesSelected(bool isMultipleFilesSelected, bool isOverCount)
         {
-            return SharpShellHelper.CheckandWarnLotsofFilesSelected(mfs, oc);
+            return SharpShellHelper.CheckandWarnLotsofFilesSelected(isMultipleFilesSelected, isOverCount);
         }
     }
 }
