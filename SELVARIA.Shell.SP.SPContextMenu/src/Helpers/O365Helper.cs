@@ -33,9 +33,9 @@ namespace SELVARIA.Shell.SP.SPContextMenu.Helpers {
 			}
 		}
 
-        public static Icon GetIconIsSPOvsSP(Uri m_SelectedUri) {
+        public static Icon GetIconIsSPOvsSP(Uri selectedUri) {
             using (new StopWatchHelper("GetIconIsSPOvsSP")) {
-				var SPURI = m_SelectedUri.AbsoluteUri;
+				var SPURI = selectedUri.AbsoluteUri;
                 // Icons are cached per absolute URI, so the Office 365 check runs once per site.
                 // The key is prefixed: the sign-in caches the site URL under the same URI.
                 Icon icon = CacheLayer.Get < Icon>("icon:" + SPURI);
