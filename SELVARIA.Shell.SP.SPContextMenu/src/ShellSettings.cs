@@ -131,13 +131,13 @@ namespace SELVARIA.Shell.SP.SPContextMenu
 		/// </summary>
 		public static string GetAckPath()
 		{
-			string tmp = RegHelper.ReadRegistry_LocalMachine(RegParentKey, Regkey_AckPath);
+			string ackPath = RegHelper.ReadRegistry_LocalMachine(RegParentKey, Regkey_AckPath);
 			string acknowledgmentHtmlPath = Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles) + @"\LanmeRix\SPShellExtentions\Acknowledgments.html";
 			// When no AckPath is set, falls back to Acknowledgments.html under the Program Files
 			// folder.
-			if (string.IsNullOrEmpty(tmp))
+			if (string.IsNullOrEmpty(ackPath))
 				return acknowledgmentHtmlPath;
-			return tmp;
+			return ackPath;
 		}
 	}
 }
