@@ -12,7 +12,7 @@ namespace SELVARIA.Shell.SP.SPContextMenu.Forms.WinForms
     {
         private readonly bool m_IsMultipleFilesSelected;
         private readonly bool m_IsOverCount;
-        private readonly CheckInControls<Label, RadioButton, TextBox, Button> c;
+        private readonly CheckInControls<Label, RadioButton, TextBox, Button> m_Controls;
 
         public bool PublishAsMajor { get; private set; }
         public bool KeepCheckout { get; private set; }
@@ -21,10 +21,10 @@ namespace SELVARIA.Shell.SP.SPContextMenu.Forms.WinForms
 
         public CheckInVersionForm(bool enableminorversion, int CurrentMajor, int CurrentMinor, bool isMultipleFilesSelected, bool IsOverCount)
         {
-            c = new CheckInControls<Label, RadioButton, TextBox, Button>(this, true);
-            c.btnOK.Click += btnOK_Click;
-            c.rbMinor.CheckedChanged += rb_CheckedChanged;
-            c.rbMajor.CheckedChanged += rb_CheckedChanged;
+            m_Controls = new CheckInControls<Label, RadioButton, TextBox, Button>(this, true);
+            m_Controls.btnOK.Click += btnOK_Click;
+            m_Controls.rbMinor.CheckedChanged += rb_CheckedChanged;
+            m_Controls.rbMajor.CheckedChanged += rb_CheckedChanged;
 
             Icon = O365Helper.IsSPorSPO();
 
@@ -33,13 +33,13 @@ namespace SELVARIA.Shell.SP.SPContextMenu.Forms.WinForms
 
             if (enableminorversion)
             {
-                c.rbMajor.Enabled = true;
-                c.rbMinor.Enabled = true;
+                m_Controls.rbMajor.Enabled = true;
+                m_Controls.rbMinor.Enabled = true;
             }
             else
             {
                 // No version to pick: OK is enabled at once.
-                c.btnOK.Enabled = true;
+                m_Controls.btnOK.Enabled = true;
             }
             if (isMultipleFilesSelected)
             {
@@ -47,16 +47,16 @@ namespace SELVARIA.Shell.SP.SPContextMenu.Forms.WinForms
                 {
                     PublishAsMajor = true;
                 }
-                c.tbComments.Text = ResourceStrings.TEXT_DEFAULT_BULKCHECKIN_TEXT;
-                c.rbMajor.Text = ResourceStrings.TEXT_CHECKINAS_MAJOR;
-                c.rbMinor.Text = ResourceStrings.TEXT_CHECKINAS_MINOR;
-                c.lbMinorDesc.Text = string.Empty;
-                c.lbMajorDesc.Text = string.Empty;
+                m_Controls.tbComments.Text = ResourceStrings.TEXT_DEFAULT_BULKCHECKIN_TEXT;
+                m_Controls.rbMajor.Text = ResourceStrings.TEXT_CHECKINAS_MAJOR;
+                m_Controls.rbMinor.Text = ResourceStrings.TEXT_CHECKINAS_MINOR;
+                m_Controls.lbMinorDesc.Text = string.Empty;
+                m_Controls.lbMajorDesc.Text = string.Empty;
             }
             else if (enableminorversion)
             {
-                c.rbMajor.Text = $"{(CurrentMajor + 1)}.0";
-                c.rbMinor.Text = $"{(CurrentMajor)}.{(CurrentMinor)}";
+                m_Controls.rbMajor.Text = $"{(CurrentMajor + 1)}.0";
+                m_Controls.rbMinor.Text = $"{(CurrentMajor)}.{(CurrentMinor)}";
             }
         }
 
@@ -64,11 +64,11 @@ namespace SELVARIA.Shell.SP.SPContextMenu.Forms.WinForms
         {
             if (SharpShellHelper.CheckandWarnLotsofFilesSelected(m_IsMultipleFilesSelected, m_IsOverCount))
             {
-                KeepCheckout = c.rbYes.Checked;
-                Comment = c.tbComments.Text;
+                KeepCheckout = m_Controls.rbYes.Checked;
+                Comment = m_Controls.tbComments.Text;
                 // A version radio that could not be picked leaves PublishAsMajor as set above.
-                if (c.rbMajor.Enabled)
-                    PublishAsMajor = c.rbMajor.Checked;
+                if (m_Controls.rbMajor.Enabled)
+                    PublishAsMajor = m_Controls.rbMajor.Checked;
                 DialogResult = DialogResult.OK;
                 Close();
             }
@@ -80,7 +80,7 @@ namespace SELVARIA.Shell.SP.SPContextMenu.Forms.WinForms
         /// </summary>
         private void rb_CheckedChanged(object sender, EventArgs e)
         {
-            c.btnOK.Enabled = true;
+            m_Controls.btnOK.Enabled = true;
         }
     }
 }
