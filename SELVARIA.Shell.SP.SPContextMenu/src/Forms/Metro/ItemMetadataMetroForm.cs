@@ -684,7 +684,7 @@ namespace SELVARIA.Shell.SP.SPContextMenu.Forms.Metro
             // Permission is checked on the first item only. Other items are checked again when
             // they are saved.
             bool UserHasEditPemrissionsOnFirstItem = firstListItem.DoesUserHavePermissions(PermissionKind.EditListItems);
-            m_ctx.Load(firstListItem.FileSystemObjectType == FileSystemObjectType.File ? (ClientObject)firstListItem.File.ListItemAllFields : firstListItem.Folder.ListItemAllFields);
+            m_ctx.Load(firstListItem.FileSystemObjectType == FileSystemObjectType.File ? firstListItem.File.ListItemAllFields : firstListItem.Folder.ListItemAllFields);
             m_ctx.ExecuteQuery();
 
             // Only libraries that force checkout need a checkout before editing. Elsewhere the
