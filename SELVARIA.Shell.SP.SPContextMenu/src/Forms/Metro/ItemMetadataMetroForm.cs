@@ -230,8 +230,7 @@ namespace SELVARIA.Shell.SP.SPContextMenu.Forms.Metro
                                                    }
                                                }
 
-                                               string f = file;
-                                               if (OnedriveHelper.TryGetSharePointURL(f, out Uri uri))
+                                               if (OnedriveHelper.TryGetSharePointURL(file, out Uri uri))
                                                {
                                                    // The extension overload is used here. This class's
                                                    // GetListItemFromUrl is not.
@@ -258,7 +257,7 @@ namespace SELVARIA.Shell.SP.SPContextMenu.Forms.Metro
                                                            catch (ServerException ex)
                                                            when (ex.Message == "You must fill out all required properties before checking in this document.")
                                                            {
-                                                               using (FileCheckInOptionsMetroForm cio = new FileCheckInOptionsMetroForm(f))
+                                                               using (FileCheckInOptionsMetroForm cio = new FileCheckInOptionsMetroForm(file))
                                                                {
                                                                    // Defaults to Skip, so once SkipAll is set, later
                                                                    // failing files are passed over without a prompt.
@@ -339,8 +338,7 @@ namespace SELVARIA.Shell.SP.SPContextMenu.Forms.Metro
                                                    }
                                                }
 
-                                               string f = file;
-                                               if (OnedriveHelper.TryGetSharePointURL(f, out Uri uri))
+                                               if (OnedriveHelper.TryGetSharePointURL(file, out Uri uri))
                                                {
                                                    File file1 = m_ctx.GetListItemFromUrl(uri.AbsoluteUri).File;
 
@@ -362,7 +360,7 @@ namespace SELVARIA.Shell.SP.SPContextMenu.Forms.Metro
                                                            catch (ServerException ex)
                                                          when (ex.Message == "You must fill out all required properties before checking in this document.")
                                                            {
-                                                               using (FileCheckInOptionsMetroForm cio = new FileCheckInOptionsMetroForm(f))
+                                                               using (FileCheckInOptionsMetroForm cio = new FileCheckInOptionsMetroForm(file))
                                                                {
                                                                    CheckInOptions result = CheckInOptions.Skip;
                                                                    if (!SkipAll)

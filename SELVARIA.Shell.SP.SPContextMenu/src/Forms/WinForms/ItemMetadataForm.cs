@@ -177,8 +177,7 @@ namespace SELVARIA.Shell.SP.SPContextMenu.Forms.WinForms
                                             }
                                             else
                                             {
-                                                var s = file;
-                                                if (OnedriveHelper.TryGetSharePointURL(s, out Uri uri))
+                                                if (OnedriveHelper.TryGetSharePointURL(file, out Uri uri))
                                                 {
                                                     // Each file is fetched again by URL, so the
                                                     // check-out state is the current server state and
@@ -206,7 +205,7 @@ namespace SELVARIA.Shell.SP.SPContextMenu.Forms.WinForms
                                                             }
                                                             catch (ServerException ex) when (ex.Message == "You must fill out all required properties before checking in this document.")
                                                             {
-                                                                using (var cif = new FileCheckInOptionsForm(s))
+                                                                using (var cif = new FileCheckInOptionsForm(file))
                                                                 {
                                                                     CheckInOptions cio = CheckInOptions.Skip;
                                                                     // Once SkipAll is chosen, later failures are skipped
@@ -270,8 +269,7 @@ namespace SELVARIA.Shell.SP.SPContextMenu.Forms.WinForms
                                             }
                                             else
                                             {
-                                                var s = file;
-                                                if (OnedriveHelper.TryGetSharePointURL(s, out Uri uri))
+                                                if (OnedriveHelper.TryGetSharePointURL(file, out Uri uri))
                                                 {
                                                     var f = ClientContextUtils.GetListItemFromUrl(m_ctx, uri.AbsoluteUri).File;
                                                     if (f.IsCheckedOut())
@@ -287,7 +285,7 @@ namespace SELVARIA.Shell.SP.SPContextMenu.Forms.WinForms
                                                             }
                                                             catch (ServerException ex) when (ex.Message == "You must fill out all required properties before checking in this document.")
                                                             {
-                                                                using (var cif = new FileCheckInOptionsForm(s))
+                                                                using (var cif = new FileCheckInOptionsForm(file))
                                                                 {
                                                                     var cio = CheckInOptions.Skip;
                                                                     if (!SkipAll)

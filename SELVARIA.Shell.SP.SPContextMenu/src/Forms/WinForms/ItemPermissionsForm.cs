@@ -137,8 +137,7 @@ namespace SELVARIA.Shell.SP.SPContextMenu.Forms.WinForms
                                                     e1.Cancel = true;
                                                     break;
                                                 }
-                                                string checkfilepath = l_file;
-                                                if (OnedriveHelper.TryGetSharePointURL(checkfilepath, out Uri foundp))
+                                                if (OnedriveHelper.TryGetSharePointURL(l_file, out Uri foundp))
                                                 {
                                                     File f = ClientContextUtils.GetListItemFromUrl(m_ctx, foundp.AbsoluteUri).File;
                                                     if (f.IsCheckedOut())
@@ -158,7 +157,7 @@ namespace SELVARIA.Shell.SP.SPContextMenu.Forms.WinForms
                                                                 // empty. Skip All stops further prompts and skips
                                                                 // every later such file, and Cancel ends the whole
                                                                 // loop.
-                                                                using (FileCheckInOptionsForm fcio = new FileCheckInOptionsForm(checkfilepath))
+                                                                using (FileCheckInOptionsForm fcio = new FileCheckInOptionsForm(l_file))
                                                                 {
                                                                     var answer = CheckInOptions.Skip;
                                                                     if (!skipAll)
@@ -219,9 +218,7 @@ namespace SELVARIA.Shell.SP.SPContextMenu.Forms.WinForms
                                                     break;
                                                 }
 
-                                                string checkfilepath = l_file;
-
-                                                if (OnedriveHelper.TryGetSharePointURL(checkfilepath, out Uri foundp))
+                                                if (OnedriveHelper.TryGetSharePointURL(l_file, out Uri foundp))
                                                 {
                                                     File f = ClientContextUtils.GetListItemFromUrl(m_ctx, foundp.AbsoluteUri).File;
                                                     if (f.IsCheckedOut())
@@ -237,7 +234,7 @@ namespace SELVARIA.Shell.SP.SPContextMenu.Forms.WinForms
                                                             }
                                                             catch (ServerException se) when (se.Message == "You must fill out all required properties before checking in this document.")
                                                             {
-                                                                using (FileCheckInOptionsForm fcio = new FileCheckInOptionsForm(checkfilepath))
+                                                                using (FileCheckInOptionsForm fcio = new FileCheckInOptionsForm(l_file))
                                                                 {
                                                                     var answer = CheckInOptions.Skip;
                                                                     if (!skipAll)
@@ -302,8 +299,7 @@ namespace SELVARIA.Shell.SP.SPContextMenu.Forms.WinForms
                                                     break;
                                                 }
 
-                                                string checkfilepath = l_file;
-                                                if (OnedriveHelper.TryGetSharePointURL(checkfilepath, out Uri foundp))
+                                                if (OnedriveHelper.TryGetSharePointURL(l_file, out Uri foundp))
                                                 {
                                                     File f = ClientContextUtils.GetListItemFromUrl(m_ctx, foundp.AbsoluteUri).File;
                                                     if (f.IsCheckedIn())
@@ -368,8 +364,7 @@ namespace SELVARIA.Shell.SP.SPContextMenu.Forms.WinForms
                                             e1.Cancel = true;
                                             break;
                                         }
-                                        string checkfilepath = l_file;
-                                        if (OnedriveHelper.TryGetSharePointURL(checkfilepath, out Uri foundp))
+                                        if (OnedriveHelper.TryGetSharePointURL(l_file, out Uri foundp))
                                         {
                                             File f = ClientContextUtils.GetListItemFromUrl(m_ctx, foundp.AbsoluteUri).File;
                                             if (f.IsCheckedOut())
