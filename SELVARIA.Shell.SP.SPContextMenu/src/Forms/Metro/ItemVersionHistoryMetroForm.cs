@@ -74,13 +74,13 @@ namespace SELVARIA.Shell.SP.SPContextMenu.Forms.Metro
                 var ListItemVH = listView1.Items[i].Tag as ListItemVersionHistory;
                 if (ListItemVH != null)
                 {
-                    var lbDocLib = new LinkLabel { Text = ResourceStrings.VIEW_TEXT };
+                    var viewLink = new LinkLabel { Text = ResourceStrings.VIEW_TEXT };
                     string uri = ListItemVH.Url.AbsoluteUri;
-                    lbDocLib.Links.Add(0, ListItemVH.Url.AbsoluteUri.Length, uri);
+                    viewLink.Links.Add(0, ListItemVH.Url.AbsoluteUri.Length, uri);
                     // Column 4 is the Link column. Row i matches because rows were added in list
                     // order.
-                    listView1.AddEmbeddedControl(lbDocLib, 4, i);
-                    lbDocLib.LinkClicked += ControlHelper.lbDocLib_LinkClicked;
+                    listView1.AddEmbeddedControl(viewLink, 4, i);
+                    viewLink.LinkClicked += ControlHelper.lbDocLib_LinkClicked;
                 }
             }
 
