@@ -29,11 +29,11 @@ namespace LanmeRix.SharePoint.Client.Controls.Flow
             File = file;
             ClientContext = list.Context as ClientContext;
 
-            var something = list.SyncFlowInstance(flowID);
-            ClientContext.Load(something);
+            var flowInstance = list.SyncFlowInstance(flowID);
+            ClientContext.Load(flowInstance);
             ClientContext.ExecuteQuery();
             var jss = new JavaScriptSerializer();
-            dynamic blob = jss.DeserializeObject(something.SynchronizationData);
+            dynamic blob = jss.DeserializeObject(flowInstance.SynchronizationData);
 
             var rowItems = blob["properties"]["triggerSchema"]["properties"]["rows"]["items"];
             var fieldProperties = rowItems["properties"];
