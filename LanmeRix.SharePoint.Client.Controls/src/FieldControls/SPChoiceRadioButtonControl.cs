@@ -84,19 +84,19 @@ namespace LanmeRix.SharePoint.Client.Controls.FieldControls
 
         protected override void OnValidating(CancelEventArgs e)
         {
-            // foundChecked is true while no button is checked; it is cleared as soon as a checked
+            // noneChecked is true while no button is checked; it is cleared as soon as a checked
             // one turns up.
-            bool foundChecked = true;
+            bool noneChecked = true;
             foreach (var control in this.Controls)
             {
                 // The cast assumes every child control is a RadioButton.
                 if (((RadioButton)control).Checked)
                 {
-                    foundChecked = false;
+                    noneChecked = false;
                     break;
                 }
             }
-            if (Required & foundChecked)
+            if (Required & noneChecked)
             {
                 this.ShowToolTipError(Resources.MSG_REQUIRED_TITLE, string.Format(Resources.MSG_REQUIRED_TO_HAVE_VALUE, m_field.Title));
                 this.Focus();
