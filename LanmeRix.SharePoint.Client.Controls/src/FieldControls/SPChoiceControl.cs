@@ -12,8 +12,8 @@ namespace LanmeRix.SharePoint.Client.Controls.FieldControls
     /// </summary>
     public class SPChoiceControl : Panel, IFieldControl
     {
-        private readonly FieldChoice f;
-        private readonly Control C;
+        private readonly FieldChoice m_field;
+        private readonly Control m_choiceControl;
         private readonly SpChoiceDropDownControlBase cbChoicesDropDown;
         private readonly SPChoiceRadioButtonControl spRBC;
 
@@ -33,7 +33,7 @@ namespace LanmeRix.SharePoint.Client.Controls.FieldControls
             if (fchoice == null)
                 throw new ArgumentNullException(nameof(fchoice));
 
-            f = fchoice;
+            m_field = fchoice;
 
             // Exactly one of cbChoicesDropDown or spRBC is set; the other stays null, and the
             // getters and setters branch on EditFormat again to pick the right one.
@@ -47,28 +47,28 @@ namespace LanmeRix.SharePoint.Client.Controls.FieldControls
                 // Width is taken from the panel at construction time; after that, the anchor below
                 // handles resizing.
                 cbChoicesDropDown.Width = this.Width;
-                C = cbChoicesDropDown;
+                m_choiceControl = cbChoicesDropDown;
             }
             else if (fchoice.EditFormat == ChoiceFormatType.RadioButtons)
             {
                 spRBC = new SPChoiceRadioButtonControl(fchoice);
                 spRBC.Choices.AddRange(((FieldMultiChoice)fchoice).Choices);
-                spRBC.OnChange += Flpc_OnChange;
-                C = spRBC;
+                spRBC.OnChange += SpRBC_OnChange;
+                m_choiceControl = spRBC;
             }
             else
             {
                 // For any other format a label is shown instead, and reading or writing
                 // SelectedValue then throws NotSupportedException.
-                C = new Label { Text = Resources.ERROR_UNKNOWN_CHOICEFORMAT };
+                m_choiceControl = new Label { Text = Resources.ERROR_UNKNOWN_CHOICEFORMAT };
             }
             // Anchoring to the left and right edges makes the child stretch with the auto-sized
             // panel.
-            C.Anchor = AnchorStyles.Left | AnchorStyles.Right | AnchorStyles.Top;
-            Controls.Add(C);
+            m_choiceControl.Anchor = AnchorStyles.Left | AnchorStyles.Right | AnchorStyles.Top;
+            Controls.Add(m_choiceControl);
         }
 
-        private void Flpc_OnChange(object sender, EventArgs e)
+        private void SpRBC_OnChange(object sender, EventArgs e)
         {
             OnChanged?.Invoke(this, e);
         }
@@ -78,17 +78,17 @@ namespace LanmeRix.SharePoint.Client.Controls.FieldControls
             OnChanged?.Invoke(this, e);
         }
 
-        public bool Required => ((Field)f).Required;
+        public bool Required => ((Field)m_field).Required;
 
         public object SelectedValue
         {
             get
             {
-                if (f.EditFormat == ChoiceFormatType.Dropdown)
+                if (m_field.EditFormat == ChoiceFormatType.Dropdown)
                 {
                     return (cbChoicesDropDown.SelectedValue);
                 }
-                if (f.EditFormat == ChoiceFormatType.RadioButtons)
+                if (m_field.EditFormat == ChoiceFormatType.RadioButtons)
                 {
                     return (spRBC.SelectedItem);
                 }
@@ -96,13 +96,13 @@ namespace LanmeRix.SharePoint.Client.Controls.FieldControls
             }
             set
             {
-                if (f.EditFormat == ChoiceFormatType.Dropdown)
+                if (m_field.EditFormat == ChoiceFormatType.Dropdown)
                 {
-                    ((SpChoiceDropDownControlBase)C).SelectedValue = value;
+                    ((SpChoiceDropDownControlBase)m_choiceControl).SelectedValue = value;
                 }
-                else if (f.EditFormat == ChoiceFormatType.RadioButtons)
+                else if (m_field.EditFormat == ChoiceFormatType.RadioButtons)
                 {
-                    ((SPChoiceRadioButtonControl)C).SelectedItem = (string)value;
+                    ((SPChoiceRadioButtonControl)m_choiceControl).SelectedItem = (string)value;
                 }
                 else throw new NotSupportedException("Unknown EditFormat");
             }
