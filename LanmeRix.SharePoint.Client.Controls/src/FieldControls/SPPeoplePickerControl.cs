@@ -144,10 +144,10 @@ namespace LanmeRix.SharePoint.Client.Controls.FieldControls
                     {
                         m_UserValueList = new SP.FieldUserValue[1];
 
-                        SP.FieldUserValue x = value as SP.FieldUserValue;
-                        if (x != null)
+                        SP.FieldUserValue userValue = value as SP.FieldUserValue;
+                        if (userValue != null)
                         {
-                            m_UserValueList[0] = x;
+                            m_UserValueList[0] = userValue;
                             lookupValue = m_UserValueList[0].LookupValue;
                         }
                     }

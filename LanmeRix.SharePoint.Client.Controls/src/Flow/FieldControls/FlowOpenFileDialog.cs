@@ -108,11 +108,11 @@ namespace LanmeRix.SharePoint.Client.Controls.Flow.FieldControls
                 // contentBytes holds the file's raw bytes, base64-encoded.
                 try
                 {
-                    using (var openedFileDialog = new BinaryReader(openFileDialog1.OpenFile()))
+                    using (var reader = new BinaryReader(openFileDialog1.OpenFile()))
                     {
                         // The filename is stored only once the file is read, so a file that cannot
                         // be read leaves the previous selection in place; the reason is shown.
-                        m_FileContents = Convert.ToBase64String(openedFileDialog.ReadBytes((int)openedFileDialog.BaseStream.Length));
+                        m_FileContents = Convert.ToBase64String(reader.ReadBytes((int)reader.BaseStream.Length));
                         m_Filename = selectedFile;
                         label1.Text = selectedFile;
                     }
