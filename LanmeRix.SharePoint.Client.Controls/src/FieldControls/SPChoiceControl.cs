@@ -40,9 +40,8 @@ namespace LanmeRix.SharePoint.Client.Controls.FieldControls
             if (fchoice.EditFormat == ChoiceFormatType.Dropdown)
             {
                 cbChoicesDropDown = new SpChoiceDropDownControlBase(fchoice);
-                // The cast to FieldMultiChoice exposes Choices; the order of the items follows the
-                // field's choice list.
-                cbChoicesDropDown.Items.AddRange(((FieldMultiChoice)fchoice).Choices.ToArray());
+                // The order of the items follows the field's choice list.
+                cbChoicesDropDown.Items.AddRange(fchoice.Choices.ToArray());
                 cbChoicesDropDown.SelectedValueChanged += CbChoicesDropDown_SelectedValueChanged;
                 // Width is taken from the panel at construction time; after that, the anchor below
                 // handles resizing.
@@ -52,7 +51,7 @@ namespace LanmeRix.SharePoint.Client.Controls.FieldControls
             else if (fchoice.EditFormat == ChoiceFormatType.RadioButtons)
             {
                 spRBC = new SPChoiceRadioButtonControl(fchoice);
-                spRBC.Choices.AddRange(((FieldMultiChoice)fchoice).Choices);
+                spRBC.Choices.AddRange(fchoice.Choices);
                 spRBC.OnChange += SpRBC_OnChange;
                 m_choiceControl = spRBC;
             }
@@ -78,7 +77,7 @@ namespace LanmeRix.SharePoint.Client.Controls.FieldControls
             OnChanged?.Invoke(this, e);
         }
 
-        public bool Required => ((Field)m_field).Required;
+        public bool Required => m_field.Required;
 
         public object SelectedValue
         {
