@@ -210,8 +210,7 @@ namespace LanmeRix.SharePoint.Client.Controls.FieldControls
                         for (int i = 0; i < results.Count; i++)
                         {
                             // New values are built from login names only.
-                            SP.FieldUserValue fieldUserValue = SP.FieldUserValue.FromUser(results[i].LoginName);
-                            m_UserValueList[i] = fieldUserValue;
+                            m_UserValueList[i] = SP.FieldUserValue.FromUser(results[i].LoginName);
                         }
 
                         // The event fires before the panel is redrawn, so handlers see the new

@@ -44,8 +44,7 @@ namespace LanmeRix.SharePoint.Client.Controls.Flow.FieldControls
             dynamic jObject = new JObject();
             jObject.name = m_Filename;
             jObject.contentBytes = m_FileContents;
-            JObject jObject1 = jObject;
-            return jObject1;
+            return jObject;
         }
 
         private string getJsonString()
