@@ -64,7 +64,7 @@ namespace LanmeRix.SharePoint.Client.Controls.FieldControls
             // 100 is accepted and 100.01 is rejected.
             if (Text < Min || Text > Max)
             {
-                this.ShowToolTipError(Resources.MSG_OUT_OF_RANGE_HEADER, $@"{string.Format(Resources.MSG_MUSTBEBETWEEN, Min, Max)}");
+                this.ShowToolTipError(Resources.MSG_OUT_OF_RANGE_HEADER, string.Format(Resources.MSG_MUSTBEBETWEEN, Min, Max));
                 this.Focus();
                 e.Cancel = true;
                 return;
