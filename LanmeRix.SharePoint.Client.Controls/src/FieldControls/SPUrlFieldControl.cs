@@ -40,9 +40,9 @@ namespace LanmeRix.SharePoint.Client.Controls.FieldControls
                 // InvalidCastException.
                 if (value != null)
                 {
-                    SP.FieldUrlValue f = (SP.FieldUrlValue)value;
-                    tburl.Text = f.Url;
-                    tburldesc.Text = f.Description;
+                    SP.FieldUrlValue urlValue = (SP.FieldUrlValue)value;
+                    tburl.Text = urlValue.Url;
+                    tburldesc.Text = urlValue.Description;
                     lbWebAddy.Links.Clear();
                     // The link covers 18 characters of the label text starting at index 23 and
                     // targets the URL. It is cleared first so only one link remains.

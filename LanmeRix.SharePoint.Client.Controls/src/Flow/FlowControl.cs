@@ -64,22 +64,22 @@ namespace LanmeRix.SharePoint.Client.Controls.Flow
             // added to this panel makes the cast throw.
             foreach (FlowFieldItemControl item in this.Controls)
             {
-                List<dynamic> d = new List<dynamic>();
+                List<dynamic> itemValues = new List<dynamic>();
                 if (item.IsFile)
                 {
                     // File values are added unserialized, so FlowValue must already be valid JSON
                     // text or the payload will not parse.
-                    d.Add(item.FlowValue);
+                    itemValues.Add(item.FlowValue);
                 }
                 else
                 {
                     // Non-file values are serialized as JSON strings here (quotes and escapes
                     // included) because GetJSONString splices them into the payload verbatim; an
                     // empty or null value becomes "".
-                    d.Add(new JavaScriptSerializer().Serialize(item.FlowValue?.ToString() ?? string.Empty));
+                    itemValues.Add(new JavaScriptSerializer().Serialize(item.FlowValue?.ToString() ?? string.Empty));
                 }
                 // Dictionary.Add throws on a duplicate Name.
-                values.Add(item.Name, d);
+                values.Add(item.Name, itemValues);
             }
             return values;
         }
